@@ -1,0 +1,9 @@
+/// <summary>
+/// Unknown is zero, so a default-initialized field reads Unknown.
+/// </summary>
+public enum ArDetectionState
+{
+  Unknown,
+  Supported,
+  NotSupported,
+}

@@ -1,0 +1,30 @@
+using Belremex.Common.Rest.Api;
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public class BelremexProductsSelector : MonoBehaviour
+{
+    TMP_Dropdown dropdown;
+    public Dictionary<TMP_Dropdown.OptionData, PizzaChefDetails> products = new Dictionary<TMP_Dropdown.OptionData, PizzaChefDetails>();
+
+    void Awake()
+    {
+   
+    }
+
+    public void OnSubmitClicked()
+    {
+        // The chosen dropdown option is used as the key into products, so each option must be
+        // registered there or this lookup throws.
+        this.OnSubmit.SafeInvoke(this.products[dropdown.options[dropdown.value]]);
+        transform.root.gameObject.SetActive(false);
+        // The selector hides its root before the scene loads, so it cannot be clicked twice.
+        SceneManager.LoadScene("01_PizzaChef");
+    }
+
+    public event Action<PizzaChefDetails> OnSubmit;
+}

@@ -1,0 +1,13 @@
+using System.Runtime.CompilerServices;
+
+namespace DataBinding
+{
+  public interface IBindable
+  {
+    IBinding<T> Bind<T>(string name);
+    /// <summary>
+    /// CallerMemberName fills name with the calling member's name when it is omitted.
+    /// </summary>
+    void NotifyChanged<T>(T value, [CallerMemberName] string name = null);
+  }
+}

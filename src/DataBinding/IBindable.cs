@@ -1,0 +1,10 @@
+namespace DataBinding
+{
+    /// <summary>
+    /// Anything that can hand out a typed binding for a name.
+    /// </summary>
+    public interface IBindable
+    {
+        IBinding<T> Bind<T>(string name);
+    }
+}

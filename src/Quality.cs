@@ -1,0 +1,10 @@
+public static class Quality
+{
+  /// <summary>
+  /// Mobile is the only level and equals zero.
+  /// </summary>
+  public enum Level
+  {
+    Mobile,
+  }
+}
