@@ -3,23 +3,17 @@ using UnityEngine;
 using UnityEngine.XR.ARFoundation;
 using UnityEngine.XR.ARCore;
 
-public enum ArDetectionState
-{
-    Unchecked,
-    NotSupported,
-    Supported
-}
     
     
 public class ARPermissionsService : MonoBehaviour
 {
     /// <summary>
     /// Stored in PlayerPrefs, so the detection result lasts across sessions; it defaults to
-    /// Unchecked.
+    /// Unknown.
     /// </summary>
     public ArDetectionState ArDetectionState
     {
-        get { return (ArDetectionState) PlayerPrefs.GetInt("ArDetectionState", (int)ArDetectionState.Unchecked); }
+        get { return (ArDetectionState) PlayerPrefs.GetInt("ArDetectionState", (int)ArDetectionState.Unknown); }
         set { PlayerPrefs.SetInt("ArDetectionState", (int)value);} 
     }
 

@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using Belremex;
-using Michsky.UI.ModernUIPack;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.XR.ARFoundation;
 using UnityEngine.Experimental.XR;
 using Zenject;
-
-public delegate void PizzaDisplayControllerDelegate();
 
 public class ARPizzaDisplayController : MonoBehaviour
 {

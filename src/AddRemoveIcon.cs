@@ -1,3 +1,4 @@
+using Belremex.PizzaChef;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Belremex.PizzaChef;
 using Promises;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,7 +54,7 @@ public sealed class AddToOrderView : View
         // Keeps the action that shows the hidden popup again, which is run when the view
         // disappears.
         popupUnhideAction = popupMessage.Hide();
-        foreground.SetColor(backgroundColor, animTime: 0.25f);
+        foreground.SetColor(backgroundColor, duration: 0.25f);
         foreground.DrawAfter(transform);
 
         // The checkout view is shown at once under the quantity or offer view. ViewDidDisappear
@@ -155,6 +156,15 @@ public sealed class AddToOrderView : View
     public void ShowExtraLargeOfferView()
     {
         extraLargeOfferView.Init(this.SizeSelection);
+    }
+
+    public void ShowCloseButton(System.Action onClose)
+    {
+        closeButton.onClick.RemoveAllListeners();
+        closeButton.onClick.AddListener(onClose.Invoke);
+        // While the close button is shown, a tap outside closes the view as the button does.
+        foreground.AddSingleUseClickHandler(onClose);
+        closeButtonTransition.Play(TransitionMode.Appear);
     }
 
     public void HideCloseButton()

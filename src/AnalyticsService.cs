@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Belremex.Common.Rest.Api.Enums;
 using System.Collections.Generic;
 
 using Strobotnik.GUA.Analytics;

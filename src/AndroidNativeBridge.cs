@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 /// Native code cannot call in directly, so messages are polled once a second from a native queue;
 /// outgoing messages are sent straight through a static call.
 /// </summary>
-public sealed class AndroidNativeBridge : NativeBridge
+public sealed partial class AndroidNativeBridge : NativeBridge
 {
     private const string DEQUEUE_UNITY_MESSAGE = "DequeueUnityMessage";
     private const string NATIVE_SEND_MESSAGE = "NativeSendMessage";
@@ -78,15 +78,5 @@ public sealed class AndroidNativeBridge : NativeBridge
 
             yield return wait;
         }
-    }
-
-    /// <summary>
-    /// The base exit runs first so native is told the exit code before the application quits.
-    /// </summary>
-    public override void Exit(ExitCode exitCode, string message = "")
-    {
-        base.Exit(exitCode, message);
-
-        Application.Quit();
     }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.XR.ARCore;
-using UnityEngine.XR.ARSubsystems;
 
 /// <summary>
 /// Models aspects of the state of the app, to be stored in <see cref="PlayerPrefs"/>

@@ -4,6 +4,6 @@
 public enum ArDetectionState
 {
   Unknown,
-  Supported,
   NotSupported,
+  Supported,
 }

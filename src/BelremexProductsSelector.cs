@@ -1,4 +1,5 @@
 using Belremex.Common.Rest.Api;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -13,7 +14,14 @@ public class BelremexProductsSelector : MonoBehaviour
 
     void Awake()
     {
-   
+        dropdown = GetComponentInChildren<TMP_Dropdown>();
+        foreach (var orderName in new[] { "debug.current.order", "chicken_and_cambenbert" })
+        {
+            var details = JsonConvert.DeserializeObject<PizzaChefDetails>(Resources.Load<TextAsset>(orderName).text);
+            var option = new TMP_Dropdown.OptionData(details.Product.Name);
+            products.Add(option, details);
+            dropdown.options.Add(option);
+        }
     }
 
     public void OnSubmitClicked()

@@ -16,7 +16,7 @@ public sealed class EditorNativeBridge : NativeBridge
         // then. If it does not, FindObjectOfType returns null and the subscription throws.
         this.WaitFor(1f, () =>
         {
-            BelremexProductsSelector productSelector = FindObjectOfType<BelremexProductsSelector>();
+            BelremexProductsSelector productSelector = Object.FindObjectOfType<BelremexProductsSelector>();
             productSelector.OnSubmit += OnProductSelected;
         });
 
@@ -32,7 +32,7 @@ public sealed class EditorNativeBridge : NativeBridge
 
     private void OnProductSelected(PizzaChefDetails product)
     {
-        BelremexProductsSelector productSelector = FindObjectOfType<BelremexProductsSelector>();
+        BelremexProductsSelector productSelector = Object.FindObjectOfType<BelremexProductsSelector>();
         // Unsubscribes so that only the first submission supplies the current order.
         productSelector.OnSubmit -= OnProductSelected;
         Provide(new CurrentOrderData(product));

@@ -206,11 +206,11 @@ public class HorizontalPlaneManager : MonoBehaviour
             }
         }
 
-        // Stays NotViewed until a plane has been seen once; after that, losing sight of every
+        // Stays NeverSeen until a plane has been seen once; after that, losing sight of every
         // plane gives NotVisible.
         if (anyPlaneVisible == false)
         {
-            if (currentARState.planeViewStatus != ViewedStatus.NotViewed)
+            if (currentARState.planeViewStatus != ViewedStatus.NeverSeen)
             {
                 currentARState.planeViewStatus = ViewedStatus.NotVisible;
             }

@@ -43,11 +43,24 @@ public class NativeComponent : MonoBehaviour, INativeBridge, IAsyncDataProvider<
         Debug.Log("Native Bridge Started!");
         // nativeBridge stays null until Start, so calls into this component made from other Awake
         // methods would throw.
-        nativeBridge = new AndroidNativeBridge();
+        switch (Application.platform)
+        {
+            case RuntimePlatform.IPhonePlayer:
+                nativeBridge = new IOSNativeBridge();
+                break;
+            case RuntimePlatform.WindowsEditor:
+            case RuntimePlatform.OSXEditor:
+            case RuntimePlatform.LinuxEditor:
+                nativeBridge = new EditorNativeBridge();
+                break;
+            default:
+                nativeBridge = new AndroidNativeBridge();
+                break;
+        }
     }
     /// <summary>
-    /// Only forwards when the bridge is an IOSNativeBridge; with the Android bridge created in
-    /// Start, incoming messages here are dropped.
+    /// Only forwards when the bridge is an IOSNativeBridge; on other platforms incoming messages
+    /// here are dropped.
     /// </summary>
     void OnReceive(string message)
     {

@@ -1,5 +1,5 @@
 using Belremex;
-using Belremex.Common.Unity;
+using Belremex.PizzaChef;
 using UnityEngine;
 using UnityEngine.XR.ARFoundation;
 using Zenject;

@@ -1,6 +1,5 @@
 using Zenject;
 using UnityEngine;
-using Belremex.Common.Rest.Api.Enums;
 using System;
 using System.Linq;
 using Belremex.Common.Rest.Api;

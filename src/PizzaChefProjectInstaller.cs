@@ -1,4 +1,3 @@
-using Belremex.Common.Unity;
 using UnityEngine;
 using Zenject;
 public class PizzaChefProjectInstaller : MonoInstaller

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Scripting.APIUpdating;
-using Belremex.Common.Rest.Extension;
 
 /// <summary>
 /// Asset holding how one topping is spawned and scaled on the 3D pizza; every property except

@@ -1,4 +1,3 @@
-using PeyoteCore.Unity.DataStructures;
 using PeyoteCore.Unity.Utilities;
 using System.Collections.Generic;
 using UnityEngine;
@@ -79,6 +78,19 @@ public class StaticDecal : MonoBehaviour
         // Bounds use the local scale, so a decal scaled to (2, 0.1, 2) starts with bounds of that
         // size.
         bounds = new Bounds( Vector3.zero, tform.localScale );
+    }
+
+    private void Update()
+    {
+        if (update)
+        {
+            UpdateDecalMesh();
+        }
+    }
+
+    private void OnDrawGizmos()
+    {
+        DrawGizmos(1.0f);
     }
 
     /// <summary>

@@ -57,7 +57,7 @@ public class TestPizzaModelIntegration : MonoBehaviour
                 // component types use add to choose between adding and removing.
                 switch (pizzaComponent.SpawnType)
                 {
-                    case ComponentType.Crust:
+                    case ComponentType.Base:
                         PizzaModel.SetCrust(pizzaComponent.ComponentCode);
                         break;
                     case ComponentType.Sauce:

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Belremex;
 using Promises;
@@ -87,4 +88,65 @@ public class WaitForPromise: CustomYieldInstruction
         promise.Done(() => done = true);
 
     }
+}
+
+/// <summary>
+/// Waits and coroutines for any object: a MonoBehaviour runs them itself, so they stop with it;
+/// anything else runs them on one hidden object that survives scene loads.
+/// </summary>
+public static class WaitUtils
+{
+    private static WaitUtilsRunner runner = null;
+
+    public static Coroutine WaitFor(this object owner, float seconds, Action action)
+    {
+        return owner.StartRoutine(WaitForRoutine(seconds, action));
+    }
+
+    /// <summary>
+    /// The condition is checked at once and then once a frame; the action runs once, when it holds.
+    /// </summary>
+    public static Coroutine WaitUntil(this object owner, Func<bool> condition, Action action)
+    {
+        return owner.StartRoutine(WaitUntilRoutine(condition, action));
+    }
+
+    public static Coroutine StartRoutine(this object owner, IEnumerator routine)
+    {
+        var behaviour = owner as MonoBehaviour;
+        if (behaviour != null)
+        {
+            return behaviour.StartCoroutine(routine);
+        }
+
+        if (runner == null)
+        {
+            var go = new GameObject("WaitUtils");
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            runner = go.AddComponent<WaitUtilsRunner>();
+        }
+        return runner.StartCoroutine(routine);
+    }
+
+    private static IEnumerator WaitForRoutine(float seconds, Action action)
+    {
+        yield return new WaitForSeconds(seconds);
+        action.SafeInvoke();
+    }
+
+    private static IEnumerator WaitUntilRoutine(Func<bool> condition, Action action)
+    {
+        while (!condition())
+        {
+            yield return null;
+        }
+        action.SafeInvoke();
+    }
+}
+
+/// <summary>
+/// Hosts the coroutines WaitUtils starts for objects that are not MonoBehaviours.
+/// </summary>
+public class WaitUtilsRunner : MonoBehaviour
+{
 }

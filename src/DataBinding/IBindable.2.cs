@@ -2,9 +2,8 @@ using System.Runtime.CompilerServices;
 
 namespace DataBinding
 {
-  public interface IBindable
+  public partial interface IBindable
   {
-    IBinding<T> Bind<T>(string name);
     /// <summary>
     /// CallerMemberName fills name with the calling member's name when it is omitted.
     /// </summary>

@@ -2,7 +2,6 @@ namespace Belremex.PizzaChef
 {
     using AlneRen.Unity.Utilities;
     using TMPro;
-    using UniRx;
     using UnityEngine;
     using UnityEngine.UI;
     using Zenject;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Belremex.Common.Rest.Extension;
 using UnityEngine;
 
 namespace Belremex.Common.Rest.Api

@@ -1,0 +1,6 @@
+/// <summary>
+/// Bound by the scene installer; nothing brings it in.
+/// </summary>
+public sealed class PermissionsView : View
+{
+}

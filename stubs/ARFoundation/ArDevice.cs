@@ -1,0 +1,86 @@
+// Stand-in control for the AR phone (UnityStub, stub-only): what the user and ARCore answer, and the surfaces the camera finds.
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using UnityEngine.XR.ARFoundation;
+
+namespace UnityStub
+{
+    public enum CameraAnswer { Allow, Deny }
+
+    public enum SessionAnswer { Tracking, Unsupported, Install }
+
+    public static class ArDevice
+    {
+        // What the user answers when the camera permission is asked for.
+        public static CameraAnswer CameraPermission { get; set; } = CameraAnswer.Allow;
+
+        // What ARCore reports when an ARSession starts: tracking, an unsupported device, or an
+        // ARCore install that is started and then declined.
+        public static SessionAnswer SessionAnswer { get; set; } = SessionAnswer.Tracking;
+
+        internal static readonly HashSet<string> Granted = new HashSet<string>();
+
+        // Horizontal surfaces in session space; an ARPlaneManager turns them into ARPlanes while the
+        // session tracks.
+        internal static readonly List<(Vector3 position, float size)> Surfaces = new List<(Vector3, float)>();
+
+        // A horizontal surface of size x size metres centred at position (session space).
+        public static void AddPlane(Vector3 position, float size = 1f)
+        {
+            Surfaces.Add((position, size));
+        }
+
+        [ModuleInitializer]
+        internal static void Hook()
+        {
+            Engine.OnReset += Reset;
+        }
+
+        static void Reset()
+        {
+            CameraPermission = CameraAnswer.Allow;
+            SessionAnswer = SessionAnswer.Tracking;
+            Granted.Clear();
+            Surfaces.Clear();
+            ARPlaneManager.s_Trackables.Clear();
+            ARSubsystemManager.Reset();
+        }
+    }
+
+    // Device/host work that answers later than the call: run at the start of a frame once due.
+    internal static class Later
+    {
+        static readonly List<(float at, Action action)> due = new List<(float, Action)>();
+
+        internal static void Run(float delay, Action action)
+        {
+            due.Add((Time.time + delay, action));
+        }
+
+        [ModuleInitializer]
+        internal static void Hook()
+        {
+            Engine.BeforeFrame += Tick;
+            Engine.OnReset += due.Clear;
+        }
+
+        static void Tick()
+        {
+            var ready = due.FindAll(d => Time.time >= d.at);
+            due.RemoveAll(d => Time.time >= d.at);
+            foreach (var d in ready)
+            {
+                try
+                {
+                    d.action();
+                }
+                catch (Exception e)
+                {
+                    Engine.Report(e);
+                }
+            }
+        }
+    }
+}
