@@ -18,6 +18,7 @@ public class ARPermissionsService : MonoBehaviour
     }
 
     public bool hasTriggeredInstallingSystemState = false;
+    private Coroutine installTimeout;
 
     private System.Action<bool> onAskForCameraPermissionsResponse;
 
@@ -170,18 +171,16 @@ public class ARPermissionsService : MonoBehaviour
                 Debug.Log(
                     "AR System requires software updates (Android with ARCore). Will wait for that to complete...");                
                 hasTriggeredInstallingSystemState = true;
-                StartCoroutine(InstallTimeout());
+                installTimeout = StartCoroutine(InstallTimeout());
                     break;
             case ARSystemState.SessionInitializing:
                 Debug.Log("AR is working, not yet tracking");                
-                // Passing a new enumerator to StopCoroutine does not stop the one started in the
-                // Installing case.
-                StopCoroutine(InstallTimeout());
+                if (installTimeout != null) StopCoroutine(installTimeout);
                 TrackingActive();
                 break;
             case ARSystemState.SessionTracking:
                 Debug.Log("AR is working, now tracking!");                
-                StopCoroutine(InstallTimeout());
+                if (installTimeout != null) StopCoroutine(installTimeout);
                 TrackingActive();
                 break;
             case ARSystemState.NeedsInstall:
@@ -189,7 +188,7 @@ public class ARPermissionsService : MonoBehaviour
                 // install was declined.
                 if (hasTriggeredInstallingSystemState)
                 {
-                    StopCoroutine(InstallTimeout());
+                    if (installTimeout != null) StopCoroutine(installTimeout);
                     UserDenyPermission();
                 }
                 break;

@@ -1158,7 +1158,8 @@ public class PizzaView : MonoBehaviour
                 }
 
                 yield return null;
-                i++;
+                if (spoolFast == 1)
+                    i++;
             }
 
             angleOffset += 10;
@@ -1244,7 +1245,7 @@ public class PizzaView : MonoBehaviour
             int spawnCount = fixedBucketTopping.SpawnCount;
             DistributionType distroType = fixedBucketTopping.pizzaComponent.DistributionType;
 
-            for (int i = 0; i < spawnCount; i++)
+            for (int i = 0; i < spawnCount;)
             {
                 // Up to 10 bucket pieces per frame.
                 for (int fastii = 0; fastii < 10; fastii++)

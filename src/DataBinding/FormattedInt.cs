@@ -56,7 +56,7 @@ namespace DataBinding
 
         void Update()
         {
-            if (Mathf.Abs(current - target) < Mathf.Epsilon)
+            if (Mathf.Approximately(current, target))
             {
                 Set(target);
                 enabled = false;

@@ -53,9 +53,9 @@ namespace DataBinding
 
         void Update()
         {
-            // Because of SmoothDamp's tail this takes many frames before it snaps exactly to
+            // Because of SmoothDamp's tail this takes many frames before it snaps to
             // target.
-            if (Mathf.Abs(current - target) < Mathf.Epsilon)
+            if (Mathf.Approximately(current, target))
             {
                 intEvent.Invoke(target);
                 enabled = false;
