@@ -25,6 +25,14 @@ public class NonARPizzaDisplayController : MonoBehaviour
         singleTapDetection = new SingleTapDetection(tapDistance, 1 << Layers.Crust);
     }
 
+    /// <summary>
+    /// The 3D view starts hidden, so the pizza is built once it is shown, from the loaded assets.
+    /// </summary>
+    private void Start()
+    {
+        HideView();
+    }
+
     private void Update()
     {
         if (singleTapDetection.Update())

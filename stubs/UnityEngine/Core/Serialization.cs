@@ -1,6 +1,7 @@
 // Stand-in for Unity's serialized data (headless engine): Instantiate's field copy with in-clone references remapped, and scene data (UnityStub.SceneData).
 #pragma warning disable SYSLIB0050 // [Serializable]/[NonSerialized] are Unity's serialization markers
 using System;
+using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -224,6 +225,8 @@ namespace UnityStub
             }
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
             {
+                // An abstract field type (a TMP_Text, a Renderer) gets the first concrete kind of it, as a scene would.
+                if (t.IsAbstract) t = t.Assembly.GetTypes().FirstOrDefault(c => !c.IsAbstract && t.IsAssignableFrom(c)) ?? t;
                 if (owner is null || t.IsAbstract || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)) return null;
                 if (f.GetCustomAttribute<HideInInspector>() != null || filling.Contains(t) || depth > 8) return null;
                 var child = new GameObject(f.Name);

@@ -190,8 +190,9 @@ namespace UnityEngine
         static Object Placeholder(Type type, string name)
         {
             Object made;
-            if (type == typeof(GameObject)) made = UnityStub.Prefab.Create(name);
-            else if (typeof(Component).IsAssignableFrom(type)) made = UnityStub.Prefab.Create(name).AddComponent(type);
+            // Missing art: a prefab placeholder is a blank object with a renderer, as a model with no mesh.
+            if (type == typeof(GameObject)) made = BlankModel(name, null);
+            else if (typeof(Component).IsAssignableFrom(type)) made = BlankModel(name, type);
             else if (typeof(ScriptableObject).IsAssignableFrom(type)) made = ScriptableObject.CreateInstance(type);
             else if (type == typeof(Texture) || type == typeof(Texture2D)) made = new Texture2D(2, 2);
             else if (type == typeof(Sprite)) made = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
@@ -201,6 +202,14 @@ namespace UnityEngine
             else return null;
             made.name = name;
             return made;
+        }
+
+        static Object BlankModel(string name, Type type)
+        {
+            var go = UnityStub.Prefab.Create(name);
+            var made = type == null ? null : go.AddComponent(type);
+            if (go.GetComponent<Renderer>() == null) go.AddComponent<MeshRenderer>();
+            return made ?? (Object)go;
         }
 
         static void Fill(object target, JObject json)
