@@ -172,15 +172,14 @@ namespace Belremex.PizzaChef
             }
 
             // Moves "chvegan" right after "cheese" so the two alternatives sit side by side.
-            // Removing first is safe: if chvegan came before cheese, cheese's index drops by one,
-            // and inserting at the old index + 1 still lands right after it. For example, chvegan
-            // at 2 and cheese at 5: after the removal cheese is at 4, and inserting at 6 places
-            // chvegan just after cheese.
+            // Removing first: if chvegan came before cheese, cheese's index drops by one, so
+            // chvegan goes in at cheese's old index. For example, chvegan at 2 and cheese at 5:
+            // after the removal cheese is at 4, and inserting at 5 places chvegan just after it.
             if (indexOfCheese >= 0 && indexOfChvegan >= 0)
             {
                 var chveganTopping = toppings[indexOfChvegan];
                 toppings.RemoveAt(indexOfChvegan);
-                toppings.Insert(indexOfCheese + 1, chveganTopping);
+                toppings.Insert(indexOfChvegan < indexOfCheese ? indexOfCheese : indexOfCheese + 1, chveganTopping);
             }
 
             var postBakeSauces = new List<ComponentServing>();
