@@ -13,8 +13,8 @@ public class UnityThread : MonoBehaviour
     private readonly List<Action> running = new List<Action>();
 
     /// <summary>
-    /// Creates the dispatcher once; later calls keep the existing one. visible is for the editor's
-    /// hierarchy window, which a headless run does not have.
+    /// Creates the dispatcher once; later calls keep the existing one. visible only matters for
+    /// the editor's hierarchy window.
     /// </summary>
     public static void initUnityThread(bool visible = false)
     {
