@@ -13,7 +13,6 @@ public sealed class DialogView : View
     [Flags]
     public enum Options
     {
-        None = 0,
         ButtonA = 1 << 0,
         ButtonB = 1 << 1,
         ButtonCancel = 1 << 2,

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// A colour panel used as the foreground, drawn over the views it covers.
 /// </summary>

@@ -32,8 +32,6 @@ namespace UnityEngine.Experimental.XR
         public bool Equals(TrackableId other) => subId1 == other.subId1 && subId2 == other.subId2;
         public override bool Equals(object obj) => obj is TrackableId other && Equals(other);
         public override int GetHashCode() => HashCode.Combine(subId1, subId2);
-        public static bool operator ==(TrackableId a, TrackableId b) => a.Equals(b);
-        public static bool operator !=(TrackableId a, TrackableId b) => !a.Equals(b);
         public override string ToString() => subId1.ToString("X16") + "-" + subId2.ToString("X16");
     }
 

@@ -24,7 +24,7 @@ namespace Dreamteck.Splines
 
     public class SplineComputer : MonoBehaviour
     {
-        public enum Space { World, Local }
+        public enum Space { World }
 
         [SerializeField] private SplinePoint[] points = new SplinePoint[0];
 

@@ -8,19 +8,12 @@ namespace Promises
     public interface IPromise
     {
         IPromise Done(Action onResolved);
-        IPromise Catch(Action<Exception> onRejected);
-        IPromise Then(Action onResolved);
-        IPromise Then(Func<IPromise> next);
     }
 
     public interface IPromise<T>
     {
         IPromise<T> Done(Action<T> onResolved);
-        IPromise<T> Done(Action onResolved);
         IPromise<T> Catch(Action<Exception> onRejected);
-        IPromise Then(Action<T> onResolved);
-        IPromise Then(Func<T, IPromise> next);
-        IPromise<TNext> Then<TNext>(Func<T, IPromise<TNext>> next);
     }
 
     // The shared state: pending until the first Resolve or Reject; later ones are ignored.
@@ -73,26 +66,6 @@ namespace Promises
             if (state == State.Pending) rejected.Add(callback);
             else if (state == State.Rejected) callback(error);
         }
-
-        // Runs a Then step on the value; the step's result settles the next promise, its exception rejects it.
-        public void Chain<R>(Func<T, R> step, Action<R> onSuccess, Action<Exception> fail)
-        {
-            OnResolved(v =>
-            {
-                R result;
-                try
-                {
-                    result = step(v);
-                }
-                catch (Exception e)
-                {
-                    fail(e);
-                    return;
-                }
-                onSuccess(result);
-            });
-            OnRejected(fail);
-        }
     }
 
     public class Promise : IPromise
@@ -100,20 +73,6 @@ namespace Promises
         readonly Settlement<bool> settlement = new Settlement<bool>();
 
         public static Promise Create() => new Promise();
-
-        public static IPromise Resolved()
-        {
-            var promise = new Promise();
-            promise.Resolve();
-            return promise;
-        }
-
-        public static IPromise Rejected(Exception ex)
-        {
-            var promise = new Promise();
-            promise.Reject(ex);
-            return promise;
-        }
 
         public void Resolve() => settlement.Resolve(true);
 
@@ -124,26 +83,6 @@ namespace Promises
             settlement.OnResolved(_ => onResolved());
             return this;
         }
-
-        public IPromise Catch(Action<Exception> onRejected)
-        {
-            settlement.OnRejected(onRejected);
-            return this;
-        }
-
-        public IPromise Then(Action onResolved)
-        {
-            var next = new Promise();
-            settlement.Chain(_ => { onResolved(); return true; }, _ => next.Resolve(), next.Reject);
-            return next;
-        }
-
-        public IPromise Then(Func<IPromise> next)
-        {
-            var result = new Promise();
-            settlement.Chain(_ => next(), inner => inner.Done(result.Resolve).Catch(result.Reject), result.Reject);
-            return result;
-        }
     }
 
     public class Promise<T> : IPromise<T>
@@ -151,20 +90,6 @@ namespace Promises
         readonly Settlement<T> settlement = new Settlement<T>();
 
         public static Promise<T> Create() => new Promise<T>();
-
-        public static IPromise<T> Resolved(T value)
-        {
-            var promise = new Promise<T>();
-            promise.Resolve(value);
-            return promise;
-        }
-
-        public static IPromise<T> Rejected(Exception ex)
-        {
-            var promise = new Promise<T>();
-            promise.Reject(ex);
-            return promise;
-        }
 
         public void Resolve(T value) => settlement.Resolve(value);
 
@@ -176,33 +101,10 @@ namespace Promises
             return this;
         }
 
-        public IPromise<T> Done(Action onResolved) => Done(_ => onResolved());
-
         public IPromise<T> Catch(Action<Exception> onRejected)
         {
             settlement.OnRejected(onRejected);
             return this;
-        }
-
-        public IPromise Then(Action<T> onResolved)
-        {
-            var next = new Promise();
-            settlement.Chain(v => { onResolved(v); return true; }, _ => next.Resolve(), next.Reject);
-            return next;
-        }
-
-        public IPromise Then(Func<T, IPromise> next)
-        {
-            var result = new Promise();
-            settlement.Chain(next, inner => inner.Done(result.Resolve).Catch(result.Reject), result.Reject);
-            return result;
-        }
-
-        public IPromise<TNext> Then<TNext>(Func<T, IPromise<TNext>> next)
-        {
-            var result = new Promise<TNext>();
-            settlement.Chain(next, inner => inner.Done(result.Resolve).Catch(result.Reject), result.Reject);
-            return result;
         }
     }
 

@@ -24,7 +24,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public Sprite image;
 
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
@@ -38,7 +37,6 @@ namespace TMPro
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public List<OptionData> options { get => m_Options; set => m_Options = value; }
-        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         // Clamped to the options; a change raises onValueChanged, as a user's pick does.
         public int value
@@ -51,17 +49,6 @@ namespace TMPro
                 m_Value = clamped;
                 m_OnValueChanged.Invoke(m_Value);
             }
-        }
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (var option in options) m_Options.Add(new OptionData(option));
-        }
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
         }
     }
 }

@@ -25,8 +25,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => listeners.Add(call);
 
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-
         public void Invoke()
         {
             foreach (UnityAction call in Snapshot())
@@ -40,8 +38,6 @@ namespace UnityEngine.Events
         public UnityEvent() { }
 
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
 
         public void Invoke(T0 arg0)
         {

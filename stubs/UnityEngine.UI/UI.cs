@@ -22,13 +22,11 @@ namespace UnityEngine
     [Serializable]
     public class RectOffset
     {
-        public int left, right, top, bottom;
+        public int left, right, top;
 
         public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
 
         public int horizontal => left + right;
-        public int vertical => top + bottom;
     }
 }
 
@@ -40,15 +38,11 @@ namespace UnityEngine.UI
         [SerializeField] protected Color m_Color = Color.white;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public bool raycastTarget { get; set; } = true;
     }
 
     public class Image : Graphic
     {
-        float m_FillAmount = 1f;
-
         public Sprite sprite { get; set; }
-        public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
     }
 
     public class RawImage : Graphic
@@ -117,7 +111,6 @@ namespace UnityEngine.UI
         public RectTransform content;
         public RectTransform viewport;
         public bool horizontal = true;
-        public bool vertical = true;
         public bool inertia = true;
         public float decelerationRate = 0.135f;
 
@@ -203,7 +196,7 @@ namespace UnityEngine.UI
     public class GridLayoutGroup : LayoutGroup
     {
         public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
+        public enum Axis { Horizontal = 0 }
 
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
         public Vector2 spacing { get; set; }

@@ -46,8 +46,6 @@ namespace Zenject
             this.parent = parent;
         }
 
-        public DiContainer ParentContainer => parent;
-
         public ConcreteBinder<TContract> Bind<TContract>()
         {
             var binding = new Binding { Concrete = typeof(TContract) };
@@ -71,8 +69,6 @@ namespace Zenject
             }
             list.Add(binding);
         }
-
-        public T Resolve<T>() => (T)Resolve(typeof(T));
 
         public object Resolve(Type contract)
         {

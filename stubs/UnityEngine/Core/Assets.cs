@@ -10,10 +10,7 @@ namespace UnityEngine
     {
         readonly byte[] data;
 
-        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { data = bytes; }
-
-        public byte[] bytes { get { return (byte[])data.Clone(); } }
 
         public string text
         {

@@ -160,13 +160,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (var o in LoadedScenes.FindAll(typeof(GameObject), false))
-                if (((GameObject)o).tag == tag) return (GameObject)o;
-            return null;
-        }
-
         // Calls methodName (no parameter, or one taking value) on every MonoBehaviour of this object.
         public void SendMessage(string methodName, object value = null)
         {

@@ -9,10 +9,7 @@ namespace UnityEngine
     public enum HideFlags
     {
         None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSave = 52,
-        HideAndDontSave = 61
+        HideInHierarchy = 1
     }
 
     public class Object
@@ -33,8 +30,6 @@ namespace UnityEngine
                 else objectName = value ?? "";
             }
         }
-
-        public int GetInstanceID() { return instanceId; }
 
         public override string ToString() { return IsNull(this) ? "null" : name + " (" + GetType().FullName + ")"; }
 
@@ -69,11 +64,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             return (T)Serialized.Clone(original, parent, false, false, default, default);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Serialized.Clone(original, parent, worldPositionStays, false, default, default);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
@@ -140,8 +130,6 @@ namespace UnityEngine
         static readonly List<(Object obj, float at)> pending = new List<(Object, float)>();
 
         internal static void Queue(Object obj, float at) { pending.Add((obj, at)); }
-
-        internal static void Clear() { pending.Clear(); }
 
         internal static void Flush()
         {

@@ -19,8 +19,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; }
         public int buildIndex { get; }
 
-        public bool IsValid() { return handle != 0; }
-
         public GameObject[] GetRootGameObjects()
         {
             var list = new List<GameObject>();

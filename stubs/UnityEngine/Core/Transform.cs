@@ -18,14 +18,7 @@ namespace UnityEngine
         internal Transform() { }
 
         public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
-        public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
         public Vector3 localScale { get { return localScl; } set { localScl = value; } }
-
-        public Vector3 localEulerAngles
-        {
-            get { return localRot.eulerAngles; }
-            set { localRot = Quaternion.Euler(value); }
-        }
 
         public Vector3 position
         {
@@ -52,7 +45,6 @@ namespace UnityEngine
 
         public Vector3 forward { get { return rotation * Vector3.forward; } }
         public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
 
         public Matrix4x4 localToWorldMatrix
         {
@@ -62,8 +54,6 @@ namespace UnityEngine
                 return parentTransform is null ? local : parentTransform.localToWorldMatrix * local;
             }
         }
-
-        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
         public Vector3 TransformPoint(Vector3 point)
         {
@@ -85,17 +75,7 @@ namespace UnityEngine
             return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
         }
 
-        public void Rotate(Vector3 eulers) { localRot = localRot * Quaternion.Euler(eulers); }
         public void Rotate(Vector3 axis, float angle) { localRot = localRot * Quaternion.AngleAxis(angle, axis); }
-        public void Translate(Vector3 translation) { position += TransformDirection(translation); }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            var dir = worldPosition - position;
-            if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, Vector3.up);
-        }
-
-        public void LookAt(Transform target) { LookAt(target.position); }
 
         // Hierarchy.
         public Transform parent
@@ -117,17 +97,6 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
 
         public Transform GetChild(int index) { return children[index]; }
-
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (var part in n.Split('/'))
-            {
-                t = t.children.Find(c => c.gameObject.name == part);
-                if (t is null) return null;
-            }
-            return t;
-        }
 
         public bool IsChildOf(Transform other)
         {
@@ -182,9 +151,6 @@ namespace UnityEngine
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 

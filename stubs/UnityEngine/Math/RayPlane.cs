@@ -31,18 +31,6 @@ namespace UnityEngine
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
         }
 
-        public Plane(Vector3 inNormal, float d)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = d;
-        }
-
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-        public float distance { get => m_Distance; set => m_Distance = value; }
-
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-        public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
-
         // True only for a hit in front of the ray; enter is the signed distance along it (0 when parallel).
         public bool Raycast(Ray ray, out float enter)
         {
@@ -72,7 +60,6 @@ namespace UnityEngine
             this.rotation = rotation;
         }
 
-        public static Pose identity => new Pose(Vector3.zero, Quaternion.identity);
         public override string ToString() => "(" + position + ", " + rotation + ")";
     }
 }

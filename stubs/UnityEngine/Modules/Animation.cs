@@ -11,17 +11,11 @@ namespace UnityEngine
 
         // A trigger is a bool parameter that stays set until reset (there is no state machine to consume it).
         public void SetTrigger(string name) => parameters[name] = true;
-        public void ResetTrigger(string name) => parameters[name] = false;
-        public void SetBool(string name, bool value) => parameters[name] = value;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetFloat(string name, float value) => parameters[name] = value;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
     }
 
     public sealed class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool isStopped => !isPlaying;
 
         // Like Unity, Play and Stop reach the particle systems below this one too unless told otherwise.
         public void Play(bool withChildren = true)

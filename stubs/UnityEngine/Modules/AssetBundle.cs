@@ -29,7 +29,6 @@ namespace UnityEngine
         internal AsyncOperation() { pending.Add(this); }
 
         public bool isDone { get; private set; }
-        public float progress => isDone ? 1f : 0f;
 
         // A handler added after the operation finished runs at once, as in Unity.
         public event Action<AsyncOperation> completed
@@ -117,11 +116,6 @@ namespace UnityEngine
         }
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) => new AssetBundleCreateRequest(() => LoadFromFile(path));
-
-        // A bundle read from memory has no file name: its one asset answers to any name.
-        public static AssetBundle LoadFromMemory(byte[] binary) => Open(binary, null);
-
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) => new AssetBundleCreateRequest(() => LoadFromMemory(binary));
 
         static AssetBundle Open(byte[] bytes, string name)
         {

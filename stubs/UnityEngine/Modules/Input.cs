@@ -39,7 +39,6 @@ namespace UnityEngine
         public static Touch GetTouch(int index) => touches[index];
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !heldBefore.Contains(key);
 
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float value) ? value : 0f;
 

@@ -6,7 +6,6 @@ namespace UnityEngine
     public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
 
         // The collider's box in its own transform's space.
         internal abstract Bounds LocalBox { get; }
@@ -48,7 +47,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public static class Physics

@@ -35,41 +35,13 @@ namespace UnityEngine
             }
             set => sharedMaterial = value;
         }
-
-        // World box of the mesh this renderer draws (a point at its position without one).
-        public Bounds bounds
-        {
-            get
-            {
-                var filter = GetComponent<MeshFilter>();
-                var mesh = filter != null ? filter.sharedMesh : null;
-                return mesh != null ? Mesh.TransformBounds(mesh.bounds, transform.localToWorldMatrix) : new Bounds(transform.position, Vector3.zero);
-            }
-        }
     }
 
     public class MeshRenderer : Renderer { }
 
     public sealed class MeshFilter : Component
     {
-        Mesh owned;
-
         public Mesh sharedMesh { get; set; }
-
-        // Reading mesh gives this filter its own copy of the shared mesh (an empty one if none), as in Unity.
-        public Mesh mesh
-        {
-            get
-            {
-                if (owned == null || sharedMesh != owned)
-                {
-                    owned = sharedMesh != null ? sharedMesh.Copy() : new Mesh();
-                    sharedMesh = owned;
-                }
-                return owned;
-            }
-            set { sharedMesh = value; owned = value; }
-        }
     }
 
     public sealed class Mesh : Object
@@ -99,7 +71,6 @@ namespace UnityEngine
                 m_Triangles = (int[])value.Clone();
             }
         }
-        public int vertexCount => m_Vertices.Length;
         public Bounds bounds { get; set; }
 
         public void RecalculateBounds()
@@ -108,25 +79,6 @@ namespace UnityEngine
             var b = new Bounds(m_Vertices[0], Vector3.zero);
             foreach (var v in m_Vertices) b.Encapsulate(v);
             bounds = b;
-        }
-
-        public void Clear()
-        {
-            m_Vertices = new Vector3[0];
-            m_Normals = new Vector3[0];
-            m_Tangents = new Vector4[0];
-            m_Uv = new Vector2[0];
-            m_Triangles = new int[0];
-            bounds = new Bounds();
-        }
-
-        internal Mesh Copy()
-        {
-            return new Mesh
-            {
-                name = name + " Instance", m_Vertices = m_Vertices, m_Normals = m_Normals, m_Tangents = m_Tangents,
-                m_Uv = m_Uv, m_Triangles = m_Triangles, bounds = bounds,
-            };
         }
 
         internal static Bounds TransformBounds(Bounds local, Matrix4x4 m)
@@ -153,27 +105,13 @@ namespace UnityEngine
         }
 
         public Shader shader { get; set; }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
-        T Get<T>(string name, T fallback) => properties.TryGetValue(name, out var value) ? (T)value : fallback;
-
-        public bool HasProperty(string name) => properties.ContainsKey(name);
-        public void SetFloat(string name, float value) => properties[name] = value;
-        public float GetFloat(string name) => Get(name, 0f);
-        public void SetColor(string name, Color value) => properties[name] = value;
-        public Color GetColor(string name) => Get(name, Color.white);
-        public void SetTexture(string name, Texture value) => properties[name] = value;
-        public Texture GetTexture(string name) => Get<Texture>(name, null);
         public void SetTextureOffset(string name, Vector2 value) => properties[name + "_ST.offset"] = value;
-        public Vector2 GetTextureOffset(string name) => Get(name + "_ST.offset", Vector2.zero);
         public void SetTextureScale(string name, Vector2 value) => properties[name + "_ST.scale"] = value;
-        public Vector2 GetTextureScale(string name) => Get(name + "_ST.scale", Vector2.one);
     }
 
     public sealed class Shader : Object
     {
-        static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly Dictionary<int, object> globals = new Dictionary<int, object>();
 
@@ -184,13 +122,6 @@ namespace UnityEngine
 
         Shader() { }
 
-        public static Shader Find(string name)
-        {
-            if (!shaders.TryGetValue(name, out var shader))
-                shaders[name] = shader = new Shader { name = name };
-            return shader;
-        }
-
         public static int PropertyToID(string name)
         {
             if (!ids.TryGetValue(name, out int id))
@@ -200,12 +131,8 @@ namespace UnityEngine
 
         public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
         public static void SetGlobalFloat(int nameID, float value) => globals[nameID] = value;
-        public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
-        public static float GetGlobalFloat(int nameID) => globals.TryGetValue(nameID, out var v) ? (float)v : 0f;
         public static void SetGlobalTexture(string name, Texture value) => SetGlobalTexture(PropertyToID(name), value);
         public static void SetGlobalTexture(int nameID, Texture value) => globals[nameID] = value;
-        public static Texture GetGlobalTexture(string name) => GetGlobalTexture(PropertyToID(name));
-        public static Texture GetGlobalTexture(int nameID) => globals.TryGetValue(nameID, out var v) ? (Texture)v : null;
     }
 
     public abstract class Texture : Object
@@ -305,7 +232,6 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int channels { get; private set; }
         public int frequency { get; private set; }
-        public float length => frequency > 0 ? samples / (float)frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
             => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };

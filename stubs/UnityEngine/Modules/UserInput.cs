@@ -59,9 +59,6 @@ namespace UnityStub
         // A key held during the next frame (GetKey and GetKeyDown answer true then).
         public static void Key(KeyCode key) => At(0).keys.Add(key);
 
-        // An input axis ("Mouse X", "Mouse Y", "Mouse ScrollWheel"...) for the next frame.
-        public static void Axis(string axisName, float value) => At(0).axes[axisName] = value;
-
         // Pointer down, up and click on target (a Button's onClick among them), after any gesture still queued.
         // A UI object takes the whole tap in one frame; a scene object is also touched on screen
         // where the main camera sees it: Began in the first frame, Ended in the second, with the up and click.
