@@ -141,6 +141,14 @@ namespace PizzaChefPlayer
                 case "ar":
                     UnityStub.ArDevice.SessionAnswer = Parse<UnityStub.SessionAnswer>(words[1]);
                     break;
+                case "phone":
+                    UnityStub.ArDevice.SetPhone(new Vector3(Number(words[1]), Number(words[2]), Number(words[3])), Number(words[4]), words.Length > 5 ? Number(words[5]) : 0f);
+                    Frames(0);
+                    break;
+                case "choose":
+                    Choose(Need(words[1]).GetComponentInChildren<TMP_Dropdown>(), rest.Substring(words[1].Length).Trim());
+                    Frames(0);
+                    break;
                 case "plane":
                     UnityStub.ArDevice.AddPlane(new Vector3(Number(words[1]), Number(words[2]), Number(words[3])), words.Length > 4 ? Number(words[4]) : 1f);
                     Frames(0);
@@ -151,6 +159,19 @@ namespace PizzaChefPlayer
                 default:
                     throw new ArgumentException("unknown command " + command);
             }
+        }
+
+        /// <summary>
+        /// The user picks the option with that text in the open list (its value set, onValueChanged raised).
+        /// </summary>
+        private static void Choose(TMP_Dropdown dropdown, string option)
+        {
+            int index = dropdown.options.FindIndex(o => o.text == option);
+            if (index < 0)
+            {
+                throw new ArgumentException("no option " + option);
+            }
+            dropdown.value = index;
         }
 
         /// <summary>
@@ -297,6 +318,15 @@ namespace PizzaChefPlayer
                 var pieces = t.Cast<Transform>().Where(c => c.name.EndsWith("(Clone)")).GroupBy(c => c.name.Substring(0, c.name.Length - 7))
                     .Select(g => g.Key + (g.Count() > 1 ? " x" + g.Count() : ""));
                 text.Append(' ', depth * 2 + 2).Append("pieces: ").Append(string.Join(", ", pieces)).Append('\n');
+                // The easter eggs: animators whose trigger fired, particle systems playing.
+                foreach (var animator in t.GetComponentsInChildren<Animator>().Where(a => UnityStub.Animators.Triggers(a).Any()))
+                {
+                    text.Append(' ', depth * 2 + 2).Append(animator.name).Append("  Animator[").Append(string.Join(",", UnityStub.Animators.Triggers(animator))).Append("]\n");
+                }
+                foreach (var particles in t.GetComponentsInChildren<ParticleSystem>().Where(p => p.isPlaying))
+                {
+                    text.Append(' ', depth * 2 + 2).Append(particles.name).Append("  ParticleSystem[playing]\n");
+                }
                 return true;
             }
             if (t.GetComponent<CarouselItem>() != null)
@@ -354,6 +384,9 @@ namespace PizzaChefPlayer
                     if (c is IView view) name += "[" + view.ViewState + "]";
                     if (c is SwitchButton sw) name += sw.SwitchState ? "[on]" : "[off]";
                     if (c is AddToOrderView order) name += " size " + order.SizeSelection;
+                    if (c is Carousel) name += " scroll " + ((ScrollRect)Scenes.Get(c, "scroller")).horizontalNormalizedPosition.ToString("0.00", CultureInfo.InvariantCulture);
+                    if (c is OrbitCamera) name += string.Format(CultureInfo.InvariantCulture, " angles ({0:0.0}, {1:0.0})", ((Vector3)Scenes.Get(c, "viewAngle")).x, ((Vector3)Scenes.Get(c, "viewAngle")).y);
+                    if (c is FogOverlay) name += " fog " + ((CanvasGroup)Scenes.Get(c, "fogGroup")).alpha.ToString("0.00", CultureInfo.InvariantCulture);
                     parts.Add(name);
                 }
             }

@@ -4,7 +4,7 @@ using UnityEngine;
 using Zenject;
 
 /// <summary>
-/// Names the carousel section whose item is nearest this header's x.
+/// Names the carousel section whose item is nearest this header's x, while the carousel scrolls.
 /// </summary>
 public sealed class IngredientSectionHeader : View
 {
@@ -18,8 +18,18 @@ public sealed class IngredientSectionHeader : View
 
     public void Show()
     {
-        sectionText.SetText(sectionNames[carousel.GetMagicIndexForCentreItem(transform.position.x)]);
+        NameSection();
         TransitionIn();
+    }
+
+    private void Update()
+    {
+        NameSection();
+    }
+
+    private void NameSection()
+    {
+        sectionText.SetText(sectionNames[carousel.GetMagicIndexForCentreItem(transform.position.x)]);
     }
 
     public void Hide(bool instant = false)

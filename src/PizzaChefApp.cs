@@ -440,6 +440,7 @@ public class PizzaChefApp : MonoBehaviour, IAsyncDataProvider<PizzaModel>
         nonArPizzaDisplayController.HideView();
         arPizzaDisplayController.InitialiseARView();
         arPizzaDisplayController.StartTrackingSurfaceForPizzaPlacement();
+        tutorial.SetState(Tutorial.TutorialState.MotionTutorial);
         fadePanel.Hide();
     }
     

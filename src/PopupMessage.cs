@@ -5,16 +5,18 @@ using UnityEngine.UI;
 
 /// <summary>
 /// One message at a time, shown until its close condition holds; the condition is checked each
-/// frame once the popup is fully in.
+/// frame once the popup is fully in and the message has shown for minimumShowTime.
 /// </summary>
 public sealed class PopupMessage : View
 {
     [SerializeField] private TMP_Text messageText;
     [SerializeField] private Image iconImage;
+    [SerializeField] private float minimumShowTime = 3f;
 
     private string message;
     private Sprite icon;
     private Func<bool> closeCondition;
+    private float shownAt;
 
     /// <summary>
     /// Replaces any message already showing.
@@ -24,6 +26,7 @@ public sealed class PopupMessage : View
         this.message = message;
         this.icon = icon;
         this.closeCondition = closeCondition;
+        shownAt = Time.time;
 
         messageText.SetText(message);
         iconImage.sprite = icon;
@@ -52,7 +55,7 @@ public sealed class PopupMessage : View
 
     private void Update()
     {
-        if (ViewState == ViewState.In && closeCondition != null && closeCondition())
+        if (ViewState == ViewState.In && Time.time >= shownAt + minimumShowTime && closeCondition != null && closeCondition())
         {
             Close();
         }

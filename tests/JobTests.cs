@@ -83,6 +83,7 @@ public class JobTests
     private static string Pieces() => Commands.Show(Commands.Find("Pizza")).Split('\n').Single(l => l.Contains("pieces:"));
     private static string[] SentTypes() => AndroidHost.Sent.Select(j => (string)JObject.Parse(j)["contentType"]).ToArray();
     private static bool ArSwitch() => Object.FindObjectOfType<SwitchButton>().SwitchState;
+    private static float Fog() => ((CanvasGroup)TestSupport.Get(Object.FindObjectOfType<FogOverlay>(), "fogGroup")).alpha;
     private static Vector3 PizzaInSession() => Object.FindObjectOfType<ARSessionOrigin>().transform.InverseTransformPoint(Object.FindObjectOfType<PizzaView>().transform.position);
 
     [Test]
@@ -158,15 +159,18 @@ public class JobTests
     }
 
     [Test]
-    public void Toppings_AddedByIconOrDrag_RemovedByDrag_PiecesFollow()
+    public void Toppings_ScrolledToByDrag_AddedByIconOrDrag_RemovedByDrag_PiecesFollow_PineappleEgg()
     {
         Start();
+        Run("drag Carousel -400 0", "wait 2");
+        Assert.AreEqual("Toppings", Text("ingredientSectionHeader/sectionText"));
         Run("tap CarouselItem [MUSHROOM]", "wait 1", "tap CarouselItem [MUSHROOM]/addIcon", "wait 1");
         Assert.AreEqual(1, Quantity("MUSHROOM"));
         StringAssert.Contains("mushroom slice", Pieces());
         Run("drag CarouselItem [PINEAPPL] 60 120", "wait 1", "drag CarouselItem [CAMEMBRT] -60 120", "wait 1.5");
         Assert.AreEqual(new[] { 1, 0 }, new[] { Quantity("PINEAPPL"), Quantity("CAMEMBRT") });
         StringAssert.DoesNotContain("camembert", Pieces());
+        StringAssert.Contains("pineappleAnimator  Animator[Play]", Commands.Show(Commands.Find("Pizza")));
     }
 
     [Test]
@@ -193,13 +197,23 @@ public class JobTests
     }
 
     [Test]
-    public void TapOnThePizza_ShowsTheRecipe()
+    public void View3D_KeepsItsWidth_TapShowsTheRecipe_DragTurns_ThenAutoRotates()
     {
         Start();
+        var camera = Commands.Find("3D Camera").GetComponent<Camera>();
+        Assert.AreEqual(45f, 2f * Mathf.Atan(Mathf.Tan(camera.fieldOfView * 0.5f * Mathf.Deg2Rad) * camera.aspect) * Mathf.Rad2Deg, 0.01f);
         Run("tap CarouselItem [STUFFED]", "wait 1.5", "tap Pizza", "wait 1");
         Assert.AreEqual("Stuffed Crust", Text("RecipeView/crustText"));
         Assert.AreEqual("Tomato Sauce", Text("RecipeView/sauceText"));
         Assert.AreEqual("1x Mozzarella\n1x Chicken Breast\n1x Camembert", Text("RecipeView/toppingsText"));
+        Run("tap RecipeView/closeButton", "wait 1");
+        var orbit = Object.FindObjectOfType<OrbitCamera>().transform;
+        float before = orbit.eulerAngles.y;
+        Run("drag Pizza 30 0", "wait 2");
+        float turned = orbit.eulerAngles.y;
+        Assert.AreEqual(-50f, Mathf.DeltaAngle(before, turned), 1f);
+        Run("wait 2");
+        Assert.Greater(Mathf.DeltaAngle(turned, orbit.eulerAngles.y), 10f);
     }
 
     [Test]
@@ -245,25 +259,44 @@ public class JobTests
     }
 
     [Test]
-    public void Ar_Tracking_Plane_Marker_TapPlaces_DragMoves_Off()
+    public void Ar_Tracking_Plane_MarkerWhereThePhoneLooks_TapPlaces_DragMoves_Off_OnAgainPlacesAgain()
     {
         Start();
-        Run("tap arModeSwitch", "wait 2", "plane 0 -0.5 1.5", "wait 2");
+        Run("tap arModeSwitch", "wait 2", "plane 0 -0.6 1.4", "phone 0 0 0 30", "wait 2");
         var marker = Object.FindObjectOfType<FloatingTargetMarker>();
         Assert.IsTrue(marker.enabled);
         Assert.AreEqual("Tap to place your pizza.", Text("Tutorial/instructionText"));
+        StringAssert.StartsWith("Tap to set the pizza", Text("PopupMessage/messageText"));
         Run("touch 540 960 Began", "touch 540 960 Ended", "wait 2");
         var placed = PizzaInSession();
-        Assert.AreEqual(-0.5f, placed.y, 0.01f);
-        Assert.Less(Vector3.Distance(Object.FindObjectOfType<PizzaView>().transform.position, marker.transform.position), 0.05f);
+        Assert.Less(Vector3.Distance(new Vector3(0, -0.6f, 0.6f / Mathf.Tan(30 * Mathf.Deg2Rad)), placed), 0.01f);
         Run("drag Pizza 200 -100", "wait 1");
         var moved = PizzaInSession();
-        Assert.AreEqual(-0.5f, moved.y, 0.01f);
+        Assert.AreEqual(-0.6f, moved.y, 0.01f);
         Assert.Greater((moved - placed).magnitude, 0.1f);
         Run("tap arModeSwitch", "wait 2");
         Assert.IsFalse(ArSwitch());
         Assert.IsFalse(Object.FindObjectOfType<ARPizzaDisplayController>().enabled);
         Assert.IsTrue(Object.FindObjectOfType<NonARPizzaDisplayController>().enabled);
+        Run("tap arModeSwitch", "wait 2");
+        Assert.IsTrue(marker.enabled);
+        Run("touch 540 960 Began", "touch 540 960 Ended", "wait 2");
+        Assert.Less(Vector3.Distance(placed, PizzaInSession()), 0.01f);
+        Assert.IsTrue(Shown("Pizza"));
+    }
+
+    [Test]
+    public void Ar_PhoneOverThePizza_FogRises_TouchesWipeIt_ClearsWhenMovedAway()
+    {
+        Start();
+        Run("tap arModeSwitch", "wait 2", "plane 0 -0.6 1.4", "phone 0 0 0 30", "wait 2", "touch 540 960 Began", "touch 540 960 Ended",
+            "phone 0 -0.3 1.04 90", "wait 3");
+        float fogged = Fog();
+        Assert.Greater(fogged, 0.3f);
+        Run("touch 540 960 Began", "touch 540 960 Began", "touch 540 960 Began", "touch 540 960 Ended");
+        Assert.Less(Fog(), fogged - 0.15f);
+        Run("phone 0 0 0 30", "wait 4");
+        Assert.AreEqual(0f, Fog());
     }
 
     [Test]
@@ -345,8 +378,7 @@ public class JobTests
         Run("wait 1.5");
         var dropdown = Commands.Find("ProductsSelector/Dropdown").GetComponent<TMP_Dropdown>();
         CollectionAssert.AreEqual(new[] { "Veggie Supreme", "Chicken & Camembert" }, dropdown.options.Select(o => o.text));
-        dropdown.value = 1;
-        Run("tap Submit", "wait 4");
+        Run("choose Dropdown Chicken & Camembert", "tap Submit", "wait 4");
         Assert.AreEqual(1, Quantity("CAMEMBRT"));
         StringAssert.Contains("productcode=CHICKCAMB", output.ToString());
     }

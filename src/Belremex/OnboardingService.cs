@@ -84,8 +84,8 @@ namespace Belremex
 
 		private IEnumerator ManualPlacementRoutine()
 		{
-			// The lambda returns true at once, so this popup's close condition is already met the
-			// first time it is checked.
+			// The lambda returns true at once, so this popup closes as soon as it has shown for the
+			// popup's minimum time.
 			popupMessage.DisplayMessage(tapMessage, tapIcon, () => true);
 
 			while (state == OnboardingState.ManualPlacement)

@@ -20,6 +20,17 @@ namespace UnityStub
         // ARCore install that is started and then declined.
         public static SessionAnswer SessionAnswer { get; set; } = SessionAnswer.Tracking;
 
+        // Where the phone is and how it is turned, in session space (the space of the planes).
+        public static Vector3 PhonePosition { get; private set; }
+        public static Quaternion PhoneRotation { get; private set; } = Quaternion.identity;
+
+        // The phone at position, tilted pitch degrees down and turned heading degrees round.
+        public static void SetPhone(Vector3 position, float pitch, float heading = 0f)
+        {
+            PhonePosition = position;
+            PhoneRotation = Quaternion.Euler(pitch, heading, 0f);
+        }
+
         internal static readonly HashSet<string> Granted = new HashSet<string>();
 
         // Horizontal surfaces in session space; an ARPlaneManager turns them into ARPlanes while the
@@ -42,6 +53,7 @@ namespace UnityStub
         {
             CameraPermission = CameraAnswer.Allow;
             SessionAnswer = SessionAnswer.Tracking;
+            SetPhone(Vector3.zero, 0f);
             Granted.Clear();
             Surfaces.Clear();
             ARPlaneManager.s_Trackables.Clear();

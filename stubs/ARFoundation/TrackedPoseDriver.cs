@@ -1,7 +1,12 @@
-// Stand-in for UnityEngine.SpatialTracking's TrackedPoseDriver: the headless device does not move, so only its enabled state is kept.
+// Stand-in for UnityEngine.SpatialTracking's TrackedPoseDriver: while enabled, moves its object to the phone's pose (UnityStub.ArDevice) in session space.
 namespace UnityEngine.SpatialTracking
 {
     public class TrackedPoseDriver : MonoBehaviour
     {
+        void Update()
+        {
+            transform.localPosition = UnityStub.ArDevice.PhonePosition;
+            transform.localRotation = UnityStub.ArDevice.PhoneRotation;
+        }
     }
 }

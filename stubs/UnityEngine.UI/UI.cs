@@ -1,4 +1,4 @@
-// Stand-in for Unity's uGUI (UnityEngine.UI graphics, Button, ScrollRect, GridLayoutGroup; Canvas, CanvasGroup): state, clicks, scrolling, grid layout.
+// Stand-in for Unity's uGUI (UnityEngine.UI graphics, Button, ScrollRect, GridLayoutGroup, ContentSizeFitter; Canvas, CanvasGroup): state, clicks, scrolling, grid layout.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -222,6 +222,9 @@ namespace UnityEngine.UI
                 columns = width > 0f ? Mathf.Max(1, Mathf.FloorToInt((width + spacing.x + 0.001f) / (cellSize.x + spacing.x))) : n;
             }
             int rows = Mathf.CeilToInt(n / (float)columns);
+            var fitter = GetComponent<ContentSizeFitter>();
+            if (fitter != null && fitter.horizontalFit == ContentSizeFitter.FitMode.PreferredSize)
+                ((RectTransform)transform).sizeDelta = new Vector2(padding.horizontal + columns * cellSize.x + (columns - 1) * spacing.x, ((RectTransform)transform).sizeDelta.y);
 
             for (int i = 0; i < n; i++)
             {
@@ -235,5 +238,14 @@ namespace UnityEngine.UI
                     -(padding.top + row * (cellSize.y + spacing.y) + cellSize.y * (1f - rect.pivot.y)));
             }
         }
+    }
+
+    // Sizes its rect to what the layout group beside it needs (applied when that group lays out).
+    [RequireComponent(typeof(RectTransform))]
+    public class ContentSizeFitter : UIBehaviour
+    {
+        public enum FitMode { Unconstrained = 0, PreferredSize = 2 }
+
+        public FitMode horizontalFit { get; set; }
     }
 }

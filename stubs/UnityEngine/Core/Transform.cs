@@ -18,6 +18,7 @@ namespace UnityEngine
         internal Transform() { }
 
         public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
+        public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
         public Vector3 localScale { get { return localScl; } set { localScl = value; } }
 
         public Vector3 position

@@ -13,6 +13,8 @@ namespace UnityEngine
 
         public static float Sin(float f) => MathF.Sin(f);
         public static float Cos(float f) => MathF.Cos(f);
+        public static float Tan(float f) => MathF.Tan(f);
+        public static float Atan(float f) => MathF.Atan(f);
         public static float Atan2(float y, float x) => MathF.Atan2(y, x);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
         public static float Abs(float f) => MathF.Abs(f);

@@ -11,6 +11,8 @@ namespace UnityEngine
 
         // A trigger is a bool parameter that stays set until reset (there is no state machine to consume it).
         public void SetTrigger(string name) => parameters[name] = true;
+
+        internal IEnumerable<string> Triggers => parameters.Keys;
     }
 
     public sealed class ParticleSystem : Component
@@ -30,5 +32,14 @@ namespace UnityEngine
 
         IEnumerable<ParticleSystem> Targets(bool withChildren)
             => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+    }
+}
+
+namespace UnityStub
+{
+    // Stub-only: what the headless Animator keeps, for the player to show.
+    public static class Animators
+    {
+        public static IEnumerable<string> Triggers(UnityEngine.Animator animator) => animator.Triggers;
     }
 }

@@ -134,6 +134,12 @@ namespace UnityStub
             }
             if (gestureFrames > 0) gestureFrames--;
             frame = frame ?? new Frame();
+            // As on a phone, the mouse axes follow the first touch's movement (the Input Manager's default sensitivity).
+            if (frame.touches.Count > 0)
+            {
+                frame.axes["Mouse X"] = frame.touches[0].deltaPosition.x * 0.1f;
+                frame.axes["Mouse Y"] = frame.touches[0].deltaPosition.y * 0.1f;
+            }
             Input.Feed(frame.touches.ToArray(), frame.keys, frame.axes);
             EventSystem.PointersOverUi.Clear();
             EventSystem.PointersOverUi.UnionWith(frame.overUi);
