@@ -319,9 +319,13 @@ namespace PizzaChefPlayer
                     .Select(g => g.Key + (g.Count() > 1 ? " x" + g.Count() : ""));
                 text.Append(' ', depth * 2 + 2).Append("pieces: ").Append(string.Join(", ", pieces)).Append('\n');
                 // The easter eggs: animators whose trigger fired, particle systems playing.
-                foreach (var animator in t.GetComponentsInChildren<Animator>().Where(a => UnityStub.Animators.Triggers(a).Any()))
+                foreach (var animator in t.GetComponentsInChildren<Animator>())
                 {
-                    text.Append(' ', depth * 2 + 2).Append(animator.name).Append("  Animator[").Append(string.Join(",", UnityStub.Animators.Triggers(animator))).Append("]\n");
+                    string triggers = string.Join(",", UnityStub.Animators.Triggers(animator));
+                    if (triggers.Length > 0)
+                    {
+                        text.Append(' ', depth * 2 + 2).Append(animator.name).Append("  Animator[").Append(triggers).Append("]\n");
+                    }
                 }
                 foreach (var particles in t.GetComponentsInChildren<ParticleSystem>().Where(p => p.isPlaying))
                 {
@@ -385,7 +389,7 @@ namespace PizzaChefPlayer
                     if (c is SwitchButton sw) name += sw.SwitchState ? "[on]" : "[off]";
                     if (c is AddToOrderView order) name += " size " + order.SizeSelection;
                     if (c is Carousel) name += " scroll " + ((ScrollRect)Scenes.Get(c, "scroller")).horizontalNormalizedPosition.ToString("0.00", CultureInfo.InvariantCulture);
-                    if (c is OrbitCamera) name += string.Format(CultureInfo.InvariantCulture, " angles ({0:0.0}, {1:0.0})", ((Vector3)Scenes.Get(c, "viewAngle")).x, ((Vector3)Scenes.Get(c, "viewAngle")).y);
+                    if (c is OrbitCamera && Scenes.Get(c, "viewAngle") is Vector3 angle) name += string.Format(CultureInfo.InvariantCulture, " angles ({0:0.0}, {1:0.0})", angle.x, angle.y);
                     if (c is FogOverlay) name += " fog " + ((CanvasGroup)Scenes.Get(c, "fogGroup")).alpha.ToString("0.00", CultureInfo.InvariantCulture);
                     parts.Add(name);
                 }

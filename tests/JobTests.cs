@@ -20,6 +20,7 @@ using Object = UnityEngine.Object;
 public class JobTests
 {
     private static readonly string[] Order = { "send DEFAULT_PIZZA samples/default.json", "send PIZZACHEF_DETAILS samples/order.json", "wait 4" };
+    private static readonly string[] ArPlaneInView = { "tap arModeSwitch", "wait 2", "plane 0 -0.6 1.4", "phone 0 0 0 30", "wait 2" };
     private const string Unavailable = "AR is not available on this device, so your pizza is shown in 3D.";
     private StringWriter output;
     private TextWriter console;
@@ -262,7 +263,7 @@ public class JobTests
     public void Ar_Tracking_Plane_MarkerWhereThePhoneLooks_TapPlaces_DragMoves_Off_OnAgainPlacesAgain()
     {
         Start();
-        Run("tap arModeSwitch", "wait 2", "plane 0 -0.6 1.4", "phone 0 0 0 30", "wait 2");
+        Run(ArPlaneInView);
         var marker = Object.FindObjectOfType<FloatingTargetMarker>();
         Assert.IsTrue(marker.enabled);
         Assert.AreEqual("Tap to place your pizza.", Text("Tutorial/instructionText"));
@@ -289,8 +290,8 @@ public class JobTests
     public void Ar_PhoneOverThePizza_FogRises_TouchesWipeIt_ClearsWhenMovedAway()
     {
         Start();
-        Run("tap arModeSwitch", "wait 2", "plane 0 -0.6 1.4", "phone 0 0 0 30", "wait 2", "touch 540 960 Began", "touch 540 960 Ended",
-            "phone 0 -0.3 1.04 90", "wait 3");
+        Run(ArPlaneInView);
+        Run("touch 540 960 Began", "touch 540 960 Ended", "phone 0 -0.3 1.04 90", "wait 3");
         float fogged = Fog();
         Assert.Greater(fogged, 0.3f);
         Run("touch 540 960 Began", "touch 540 960 Began", "touch 540 960 Began", "touch 540 960 Ended");
