@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Triangle–box overlap by separating axes: nine edge-cross-axis tests, then the three box axes.
-/// Touching counts as overlap. The triangle array needs three points.
+/// Triangle–box overlap by separating axes: nine edge-cross-axis tests, the three box axes, then
+/// the triangle's plane. Touching counts as overlap. The triangle array needs three points.
 /// </summary>
 static class AABBTriangle
 {
@@ -154,6 +154,9 @@ static class AABBTriangle
              return false;
          MinMax(v0.z, v1.z, v2.z, out min, out max);
          if (min > boundsHalfSize.z || max < -boundsHalfSize.z)
+             return false;
+         // The triangle's normal axis: the box must meet the triangle's plane.
+         if (!PlaneAABBOverlap(Vector3.Cross(f0, f1), v0, boundsHalfSize))
              return false;
          return true;
      }

@@ -58,9 +58,8 @@ public class DistributionUtils
         }
         else if (totalToppingCount <= 16)
         {
-            // Indices 0 through 8 share the outer ring of 8 steps, so index 8 lands back at
-            // angleOffset, on top of index 0.
-            if (countIndex <= 8)
+            // Indices 0 through 7 take the outer ring of 8 steps.
+            if (countIndex < 8)
             {
                 float angle = angleOffset + (360f * (countIndex / 8f)) + Random.Range(-10f, 10f);
                 angle *= Mathf.Deg2Rad;
@@ -83,7 +82,7 @@ public class DistributionUtils
         else
         {
             // From 17 to 24 pieces, three rings of 8 steps each, outer to inner.
-            if (countIndex <= 8)
+            if (countIndex < 8)
             {
                 float angle = angleOffset + (360f * (countIndex / 8f)) + Random.Range(-10f, 10f);
                 angle *= Mathf.Deg2Rad;
@@ -91,7 +90,7 @@ public class DistributionUtils
                 float z = Random.Range(radius * 0.7f, radius) * Mathf.Sin(angle);
                 pos = new Vector2(x, z);
             }
-            else if (countIndex <= 16)
+            else if (countIndex < 16)
             {
                 float angle = angleOffset + (360f * ((countIndex - 8f) / 8f)) + Random.Range(-10f, 10f);
                 angle *= Mathf.Deg2Rad;

@@ -63,13 +63,12 @@ public class PizzaComponent : ScriptableObject, IComponentDetails, IServingWeigh
 
     /// <summary>
     /// Instantiate gives a separate asset instance, so the code set here stays off the shared
-    /// original. The code is assigned directly, skipping the upper-casing done by the property
-    /// setter.
+    /// original. The code goes through the property setter, so it is stored upper-cased.
     /// </summary>
     public PizzaComponent CloneAs(string componentCode)
     {
         var clone = Instantiate(this);
-        clone.componentCode = componentCode;
+        clone.ComponentCode = componentCode;
         return clone;
     }
 }

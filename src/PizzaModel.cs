@@ -229,10 +229,18 @@ public class PizzaModel : DataBinding.IBindable
 
     /// <summary>
     /// Keys are lowercased, so lookups are case-insensitive; a code repeated across crusts, sauces
-    /// and toppings throws in ToDictionary.
+    /// and toppings throws in ToDictionary. A product without sizes gets empty maps.
     /// </summary>
     private void GenerateMaps()
     {
+        if (!HasSizes)
+        {
+            servingMap = new Dictionary<string, ComponentServing>();
+            rulesMap = new Dictionary<string, ComponentRules>();
+            typeMap = new Dictionary<string, PizzaModel.Type>();
+            return;
+        }
+
         servingMap = Crusts.Components
             .Concat(Sauces.Components)
             .Concat(Toppings.Components)

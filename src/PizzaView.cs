@@ -175,7 +175,8 @@ public class PizzaView : MonoBehaviour
 
     /// <summary>
     /// Destroys every spawned piece and empties currentState, so the next transition sees
-    /// everything as changed and builds from scratch.
+    /// everything as changed and builds from scratch. A deactivation stops a running transition,
+    /// so it no longer counts as transitioning.
     /// </summary>
     private void ResetPizza()
     {
@@ -187,6 +188,7 @@ public class PizzaView : MonoBehaviour
         allObjects.Clear();
 
         StopCoroutine("DoTransition");
+        isTransitioning = false;
         currentState = new PizzaComponentState();
 
         // Pending callbacks are invoked so nothing waiting on a transition is left hanging.
@@ -1133,6 +1135,10 @@ public class PizzaView : MonoBehaviour
                     if (prefab == null)
                     {
                         Debug.LogErrorFormat("Unable to get prefab for {0}", fixedTopping.topping.ComponentCode);
+                        if (spoolFast != 1)
+                            i++;
+                        if (i == spawnCount)
+                            break;
                         continue;
                     }
 
@@ -1190,6 +1196,9 @@ public class PizzaView : MonoBehaviour
                     if (prefab == null)
                     {
                         Debug.LogErrorFormat("Unable to get prefab for {0}", physicsTopping.topping.ComponentCode);
+                        i++;
+                        if (i == spawnCount)
+                            break;
                         continue;
                     }
 
@@ -1255,6 +1264,9 @@ public class PizzaView : MonoBehaviour
                     if (prefab == null)
                     {
                         Debug.LogErrorFormat("Unable to get prefab for {0}", fixedBucketTopping.topping.ComponentCode);
+                        i++;
+                        if (i == spawnCount)
+                            break;
                         continue;
                     }
 

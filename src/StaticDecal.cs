@@ -133,7 +133,7 @@ public class StaticDecal : MonoBehaviour
             for( int k = 0; k < filters.Length; ++k )
 
             {
-                if( filters[k] != null ) colliderTransforms.Add( collider.transform );
+                if( filters[k] != null ) colliderTransforms.Add( filters[k].transform );
             }
 
             // This repeats the loop above, and since the set ignores duplicates it adds nothing
@@ -143,12 +143,11 @@ public class StaticDecal : MonoBehaviour
             for( int j = 0; j < filters.Length; ++j )
 
             {
-                if( filters[j] != null ) colliderTransforms.Add( collider.transform );
+                if( filters[j] != null ) colliderTransforms.Add( filters[j].transform );
             }
         }
 
-        // Only transforms that hold a MeshFilter themselves are used, even though the search above
-        // also looks in children.
+        // Each transform holds a MeshFilter, found on the collider or its children.
         foreach(Transform meshTransform in colliderTransforms)
         {
             MeshFilter meshFilter = meshTransform.GetComponent<MeshFilter>();
@@ -397,8 +396,9 @@ public class StaticDecal : MonoBehaviour
 
         CalculateMeshTangents( decalMesh );
 
-        // The bounds match the decal's world size so culling sees the projected area.
-        decalMesh.bounds = new Bounds( Vector3.zero, tform.lossyScale );
+        // The vertices lie in the decal's local unit cube; the renderer scales the bounds with the
+        // transform.
+        decalMesh.bounds = new Bounds( Vector3.zero, Vector3.one );
 
         meshFilter.sharedMesh = decalMesh;
     }

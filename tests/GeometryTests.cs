@@ -3,8 +3,10 @@ using System.Linq;
 using System.Reflection;
 using NUnit.Framework;
 using UnityEngine;
+using UnityStub;
 
-// GeoClipper (clip against z = 0, keeping z > 0) and AABBTriangle (triangle/box overlap).
+// GeoClipper (clip against z = 0, keeping z > 0), AABBTriangle (triangle/box overlap) and the
+// StaticDecal that clips meshes to its box.
 public class GeometryTests
 {
     [SetUp]
@@ -80,5 +82,41 @@ public class GeometryTests
         // The triangle's bounds overlap the box; its long edge x + y = 2.3 passes beyond the corner.
         Assert.IsFalse(Overlaps(Vector3.zero, Vector3.one, new Vector3(1.5f, 0.8f, 0), new Vector3(1.5f, 1.5f, 0), new Vector3(0.8f, 1.5f, 0)));
         Assert.IsTrue(Overlaps(Vector3.zero, Vector3.one, new Vector3(1.5f, 0.4f, 0), new Vector3(1.5f, 1.5f, 0), new Vector3(0.4f, 1.5f, 0)));
+    }
+
+    [Test]
+    public void AABBTriangle_TiltedPlanePassesTheCorner_DoesNotOverlap()
+    {
+        // x + y + z = 3.2 misses the corner (1, 1, 1); every edge and box axis overlaps.
+        Assert.IsFalse(Overlaps(Vector3.zero, Vector3.one, new Vector3(1.6f, 1.6f, 0), new Vector3(1.6f, 0, 1.6f), new Vector3(0, 1.6f, 1.6f)));
+        Assert.IsTrue(Overlaps(Vector3.zero, Vector3.one, new Vector3(1.4f, 1.4f, 0), new Vector3(1.4f, 0, 1.4f), new Vector3(0, 1.4f, 1.4f)));
+    }
+
+    [Test]
+    public void StaticDecal_ProjectsOntoTheMeshUnderACollider_BoundsAreItsLocalBox()
+    {
+        Engine.Reset();
+        var table = new GameObject("Table");
+        table.AddComponent<BoxCollider>();
+        var top = new GameObject("Top");
+        top.transform.SetParent(table.transform);
+        top.AddComponent<MeshFilter>().sharedMesh = new Mesh
+        {
+            vertices = new[] { new Vector3(-1, 0, -1), new Vector3(-1, 0, 1), new Vector3(1, 0, 1), new Vector3(1, 0, -1) },
+            normals = new[] { Vector3.up, Vector3.up, Vector3.up, Vector3.up },
+            triangles = new[] { 0, 1, 2, 0, 2, 3 }
+        };
+        var decal = new GameObject("Decal");
+        decal.transform.localScale = new Vector3(0.5f, 0.5f, 0.2f);
+        decal.transform.rotation = Quaternion.Euler(90, 0, 0);
+        var staticDecal = decal.AddComponent<StaticDecal>();
+        staticDecal.mask = ~0;
+        TestSupport.Set(staticDecal, "update", true);
+
+        Engine.RunFor(0.1f);
+
+        Mesh mesh = decal.GetComponent<MeshFilter>().sharedMesh;
+        Assert.IsNotEmpty(mesh.vertices);
+        Assert.AreEqual(Vector3.one, mesh.bounds.size);
     }
 }

@@ -164,6 +164,18 @@ public class PizzaModelTests
         Assert.AreEqual(30, model.GetComponentServing("CHEESE").Serving.Quantity);
     }
 
+    [Test]
+    public void ProductWithoutSizes_ModelBuilt_HoldsNoComponents()
+    {
+        var order = TestSupport.Order();
+        order.Product.Sizes.Clear();
+
+        var sizeless = new PizzaModel(order);
+
+        Assert.IsNull(sizeless.Crusts);
+        Assert.IsFalse(sizeless.ModelContainsComponent("THIN"));
+    }
+
     private static readonly string[] AllToppings = { "CHEESE", "CHVEGAN", "CHICKEN", "CAMEMBRT", "MUSHROOM", "PINEAPPL", "ONION", "BBQDRIZ" };
 
     private static ProductDetails Weights(string productCode, params string[] codes)

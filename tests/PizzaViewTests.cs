@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using NUnit.Framework;
 using UnityEngine;
@@ -51,6 +52,34 @@ public class PizzaViewTests
         Assert.AreEqual(10, Pieces("chicken"));
         Assert.IsFalse(view.IsTransitioning);
         CollectionAssert.IsEmpty(Engine.Exceptions);
+    }
+
+    [Test]
+    public void FullBuild_ToppingWithoutPrefabs_SkippedAndTheRestBuilt()
+    {
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "AssetBundles", "chicken"), TestSupport.BundleJson("chicken", ComponentType.ToppingPhysics).Replace("\"chicken_piece\"", ""));
+        model.AddTopping("CHICKEN");
+
+        view.Init(model);
+        Engine.RunFor(5f);
+
+        Assert.AreEqual(12, Pieces("onion"));
+        Assert.IsFalse(view.IsTransitioning);
+    }
+
+    [Test]
+    public void HiddenWhileBuilding_ShownAgain_BuildsInFull()
+    {
+        view.Init(model);
+        Engine.RunFor(0.1f);
+        Assert.IsTrue(view.IsTransitioning);
+
+        view.gameObject.SetActive(false);
+        view.gameObject.SetActive(true);
+        Engine.RunFor(5f);
+
+        Assert.AreEqual(10, Pieces("mushroom"));
+        Assert.IsFalse(view.IsTransitioning);
     }
 
     [Test]
