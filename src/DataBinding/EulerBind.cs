@@ -21,8 +21,10 @@ namespace DataBinding
         {
             base.Init(source);
 
-            // Only current is set; target stays zero and nothing is sent until the first change.
+            // Holds and sends the bound angles, so an enabled view does not ease them toward zero.
             current = binding.Get();
+            target = current;
+            quaternionEvent.Invoke(Quaternion.Euler(current));
         }
 
         protected override void OnDataChanged(Vector3 value)

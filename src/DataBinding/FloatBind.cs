@@ -24,8 +24,10 @@ namespace DataBinding
         {
             base.Init(source);
 
-            // Only current is set; nothing is sent until the first change.
+            // Holds and sends the bound value, so an enabled view does not ease it toward zero.
             current = binding.Get();
+            target = current;
+            floatEvent.Invoke(current * ratio);
         }
 
         protected override void OnDataChanged(float value)

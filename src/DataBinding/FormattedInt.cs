@@ -24,6 +24,8 @@ namespace DataBinding
             base.Init(source);
 
             current = binding.Get();
+            target = binding.Get();
+            Set(target);
         }
 
         protected override void OnDataChanged(int value)

@@ -21,6 +21,8 @@ namespace DataBinding
             base.Init(source);
 
             current = binding.Get();
+            target = binding.Get();
+            intEvent.Invoke(target);
         }
 
         protected override void OnDataChanged(int value)

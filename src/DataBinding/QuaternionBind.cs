@@ -24,6 +24,8 @@ namespace DataBinding
 
             // eulerAngles range from 0 to 360, so SmoothDampAngle is what takes the shortest path.
             current = binding.Get().eulerAngles;
+            target = current;
+            quaternionEvent.Invoke(Quaternion.Euler(current));
         }
 
         protected override void OnDataChanged(Quaternion value)
