@@ -121,10 +121,11 @@ public sealed class AddToOrderView : View
 
         // Runs the stored action from ViewWillAppear so the popup can show again.
         popupUnhideAction.SafeInvoke();
-        foreground.RemoveClickHandler();
         foreground.SetColor(ColorHelpers.SetAlpha(backgroundColor, 0f), 0.25f);
 
         HideCloseButton();
+        // After HideCloseButton, which sets the tap-out handler, so no tap-out outlives the view.
+        foreground.RemoveClickHandler();
     }
 
 	public override void ViewDidDisappear()

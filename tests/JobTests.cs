@@ -325,6 +325,14 @@ public class JobTests
     }
 
     [Test]
+    public void AddToOrder_Closed_ATapOutsideShowsNoUnavailableMessage()
+    {
+        Start();
+        Run("tap CarouselItem [THIN]", "wait 1.5", "tap addToOrderButton", "wait 1", "tap AddToOrderView/closeButton", "tap Foreground", "wait 0.1");
+        Assert.AreEqual(Vector3.one, Commands.Find("tapOutUnavaliableTransition").transform.localScale, "the message does not play");
+    }
+
+    [Test]
     public void StartOver_PizzaGoesInTheCart_DefaultPizzaComesBack()
     {
         Start();

@@ -52,7 +52,8 @@ namespace DataBinding
         }
 
         /// <summary>
-        /// Reuses one list, so a result from an earlier call changes on the next call.
+        /// Reuses one list, so a result from an earlier call changes on the next call. A null value
+        /// is listed with a null type.
         /// </summary>
         public IEnumerable<BindableInfo> GetBindableInfo()
         {
@@ -62,7 +63,7 @@ namespace DataBinding
                 info.Add(new BindableInfo()
                 {
                     name = kvp.Key,
-                    type = kvp.Value.GetType()
+                    type = kvp.Value?.GetType()
                 });
             }
             return info;

@@ -242,8 +242,10 @@ namespace Belremex.PizzaChef
 
             // Showcase scroll: starts at the item about showcaseSize of the way along and sweeps
             // back to the first item. For example, 10 items with 0.33 give CeilToInt(9 * 0.33) =
-            // 3. This throws if no item passed the availability and asset checks, because allItems
-            // is empty.
+            // 3. With no item past the availability and asset checks there is nothing to show.
+            if (allItems.Count == 0)
+                yield break;
+
             var from = GetScrollPositionFor(allItems[Mathf.CeilToInt((allItems.Count - 1) * showcaseSize)]);
             var to = GetScrollPositionFor(allItems[0]);
 
