@@ -33,9 +33,9 @@ public class PiazaChefInstaller : MonoInstaller
         // they are found only when active; most others also include inactive objects.
         Container.Bind<PizzaChefApp>().FromComponentInHierarchy(null, false).AsSingle();
         Container.Bind<Screens>().ToSelf().AsSingle();
-        // Screens is bound twice, as itself and as IInitializable, so that Zenject calls
-        // Initialize on it.
-        Container.Bind<IInitializable>().To<Screens>().AsSingle();
+        // Screens is bound twice, as itself and as IInitializable resolving that same instance, so
+        // that Zenject calls Initialize on it.
+        Container.Bind<IInitializable>().To<Screens>().FromResolve();
         Container.Bind<SafeZonePadding>().FromComponentInHierarchy(null, true).AsSingle();
         Container.Bind<FadePanel>().FromComponentInHierarchy(null, true).AsSingle();
         Container.Bind<SelectQuantityView>().FromComponentInHierarchy(null, true).AsSingle();

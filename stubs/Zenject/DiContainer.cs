@@ -25,8 +25,9 @@ namespace Zenject
     internal sealed class Binding
     {
         public Type Concrete;
-        public Func<object> Provider;   // FromInstance / FromComponentInHierarchy / a factory; null: the container constructs Concrete
+        public Func<object> Provider;   // FromInstance / FromComponentInHierarchy / FromResolve / a factory; null: the container constructs Concrete
         public bool Single;
+        public DiContainer Container;
         public bool HasValue;
         public object Value;
     }
@@ -48,7 +49,7 @@ namespace Zenject
 
         public ConcreteBinder<TContract> Bind<TContract>()
         {
-            var binding = new Binding { Concrete = typeof(TContract) };
+            var binding = new Binding { Concrete = typeof(TContract), Container = this };
             AddBinding(typeof(TContract), binding);
             return new ConcreteBinder<TContract>(binding);
         }
@@ -287,6 +288,13 @@ namespace Zenject
             var type = binding.Concrete;
             binding.Provider = () => DiContainer.FindInHierarchy(type, gameObject, includeInactive);
             return this;
+        }
+
+        // The value bound to the concrete type, as another binding gives it.
+        public void FromResolve()
+        {
+            var type = binding.Concrete;
+            binding.Provider = () => binding.Container.Resolve(type);
         }
 
         public void AsSingle()
