@@ -112,8 +112,8 @@ public class AssetService : MonoBehaviour, IPizzaComponentService
 
     public void FlagAsPostBake(string iconName)
     {
-        // Add throws if the name was already flagged, including by SaveIconToCache.
-        this.postbakeLookup.Add(iconName, true);
+        // Stored under the icon file's name, the form IsPostBake looks up.
+        this.postbakeLookup[Path.GetFileName(GetIconCachePath(iconName))] = true;
     }
 
     public bool HasAssetBundleCache(string componentCode)
@@ -156,9 +156,9 @@ public class AssetService : MonoBehaviour, IPizzaComponentService
     public void SaveIconToCache(string componentCode, Texture2D iconTexture, bool isPostBakeIcon)
     {
         var cachePath = GetIconCachePath(componentCode);
-        // The flag is stored under the code as given. IsPostBake lowercases the code and appends
-        // ".png", so this entry is found only if the caller already passes it in that form.
-        this.postbakeLookup[componentCode] = isPostBakeIcon;
+        // The flag is stored under the icon file's name (lowercased, ".png" appended), the form
+        // IsPostBake looks up.
+        this.postbakeLookup[Path.GetFileName(cachePath)] = isPostBakeIcon;
 		Directory.CreateDirectory(Path.GetDirectoryName(cachePath));
 		File.WriteAllBytes(cachePath, iconTexture.EncodeToPNG());
         // The creation time is written explicitly so that GetIconCachedTime reports when this save
@@ -276,7 +276,7 @@ public class AssetService : MonoBehaviour, IPizzaComponentService
             // code. Cloning lets the copy carry its own ComponentCode and serving weights.
             if (this.substitutions.TryGetValue(componentCode, out sub))
             {
-                this.LoadPizzaComponentAsync(sub)
+                this.LoadPizzaComponentAsync(sub, defaultType)
                 .Catch(ex => 
                 {
                     Debug.LogException(ex);
@@ -294,9 +294,8 @@ public class AssetService : MonoBehaviour, IPizzaComponentService
 
             AssetBundle assetBundle;
 
-            // When the bundle is already cached, this starts a load and then still falls through
-            // to LoadCachedAssetBundleAsync below. That call also resolves from the same cache, so
-            // both paths can try to add to componentCache and resolve the same promise.
+            // When the bundle is already cached, the component is loaded from it alone. A load of
+            // the same code that is still running may cache the component first.
             if (this.assetCache.TryGetValue(componentCode, out assetBundle))
             {
                 var assetRequest = assetBundle.LoadAssetAsync<PizzaComponent>(componentCode);
@@ -311,9 +310,11 @@ public class AssetService : MonoBehaviour, IPizzaComponentService
                     }
 
                     component.ComponentCode = componentCode;
-                    this.componentCache.Add(componentCode, component);
+                    this.componentCache[componentCode] = component;
                     promise.Resolve(this.InitComponentWeights(component));
                 });
+
+                return promise;
             }
 
             this.LoadCachedAssetBundleAsync(componentCode)
@@ -387,11 +388,11 @@ public class AssetService : MonoBehaviour, IPizzaComponentService
 
         string sub;
 
-        // The source is loaded with the default type ToppingFixed, so a failed substitution falls
-        // back to the default topping even when the caller asked for a base or sauce.
+        // The source is loaded with the caller's default type, so a failed substitution falls
+        // back to the default piece of that type.
         if (this.substitutions.TryGetValue(componentCode, out sub))
         {
-            var src = this.LoadPizzaComponent(sub);
+            var src = this.LoadPizzaComponent(sub, defaultType);
             component = src.CloneAs(componentCode);
             this.componentCache.Add(componentCode, component);
             return this.InitComponentWeights(component);
@@ -402,6 +403,7 @@ public class AssetService : MonoBehaviour, IPizzaComponentService
         if (this.assetCache.TryGetValue(componentCode, out assetBundle))
         {
             component = assetBundle.LoadAsset<PizzaComponent>(componentCode);
+            if (component == null) return this.GetDefaultPizzaComponent(defaultType, componentCode);
             this.componentCache.Add(componentCode, component);
             return this.InitComponentWeights(component);
         }

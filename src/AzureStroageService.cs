@@ -46,6 +46,8 @@ public class AzureStroageService : MonoBehaviour
 
     private bool                    weightsLoaded;
     private bool                    weightsRequired;
+    private bool                    iconsDownloaded;
+    private bool                    assetBundlesDownloaded;
 
     /// <summary>
     /// With no listings yet TotalItems is 0 and 0/0 gives NaN, so Progress is only meaningful after
@@ -88,12 +90,11 @@ public class AzureStroageService : MonoBehaviour
     }
 
     /// <summary>
-    /// Requires both stacks to exist and be empty, so an error that stops the download chain leaves
-    /// IsDone false and OnAssetsLoaded is never raised.
+    /// Requires both download chains to have reached their empty stack, so the last download has
+    /// finished, and an error that stops a chain leaves IsDone false and OnAssetsLoaded is never
+    /// raised.
     /// </summary>
-    public bool IsDone => WeightsLoaded &&
-        assetBundlesToLoad != null && assetBundlesToLoad.Count == 0 &&
-        (iconsToLoad != null && iconsToLoad.Count == 0);
+    public bool IsDone => WeightsLoaded && assetBundlesDownloaded && iconsDownloaded;
 
     private void Start()
     {
@@ -278,7 +279,10 @@ public class AzureStroageService : MonoBehaviour
          // The chain is recursive: each branch calls DownloadNextIcon again, directly or from a
          // callback, until the stack is empty.
          if (iconsToLoad.Count <= 0)
+         {
+            iconsDownloaded = true;
             return;
+         }
 
         OnAssetLoadProgress.SafeInvoke(Progress);
 
@@ -363,7 +367,10 @@ public class AzureStroageService : MonoBehaviour
     private void DownloadNextAssetBundle()
     {
         if (assetBundlesToLoad.Count <= 0)
+        {
+            assetBundlesDownloaded = true;
             return;
+        }
 
         OnAssetLoadProgress.SafeInvoke(Progress);
 
@@ -426,6 +433,7 @@ public class AzureStroageService : MonoBehaviour
     {
         if(response.IsError)
         {
+            Debug.LogError(string.Format("{0} [{1}] {2}", bundleName, response.StatusCode, response.ErrorMessage));
             DownloadNextAssetBundle();
             return;
         }

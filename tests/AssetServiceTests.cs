@@ -59,6 +59,22 @@ public class AssetServiceTests
     }
 
     [Test]
+    public void AsyncLoad_AgainOnceItsBundleIsIn_GivesTheSameComponent()
+    {
+        TestSupport.WriteBundle("bbq", ComponentType.Sauce);
+        PizzaComponent first = null, second = null;
+
+        assets.GetPizzaComponentAsync("BBQ").Done(c => first = c);
+        Engine.Step();
+        assets.GetPizzaComponentAsync("BBQ").Done(c => second = c);
+        Engine.RunFor(0.2f);
+
+        Assert.AreEqual(ComponentType.Sauce, second.SpawnType);
+        Assert.AreSame(first, second);
+        CollectionAssert.IsEmpty(Engine.Exceptions);
+    }
+
+    [Test]
     public void ToppingWeights_CurrentServingThenOneDefaultServingPerLevel_InGrams()
     {
         TestSupport.WriteBundle("mushroom", ComponentType.ToppingFixed, weightPerItem: 4);
@@ -115,6 +131,8 @@ public class AssetServiceTests
         Assert.AreEqual(5, icon.height);
         Assert.IsTrue(assets.IsPostBake("bbqdriz"));
         Assert.IsFalse(assets.IsPostBake("bbq"));
+        assets.SaveIconToCache("ONION", new Texture2D(3, 5), true);
+        Assert.IsTrue(assets.IsPostBake("ONION"));
         Assert.AreSame(defaultIcon, assets.LoadIconTexture("bbq"));
     }
 }

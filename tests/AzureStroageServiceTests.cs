@@ -81,8 +81,12 @@ public class AzureStroageServiceTests
     [Test]
     public void Download_FetchesListedPiecesOfTheModelOnly_ThenRaisesLoadedOnce()
     {
-        bool weightsBeforeLoaded = false;
+        bool weightsBeforeLoaded = false, lastBundleBeforeLoaded = false;
+        // The crusts' bundles too, so a bundle download is the last to end.
+        Blob("bundles/classic", TestSupport.BundleJson("classic", ComponentType.Base));
+        Blob("bundles/stuffed", TestSupport.BundleJson("stuffed", ComponentType.Base));
         storage.OnAssetsLoaded += () => weightsBeforeLoaded = model.HasToppingWeights;
+        storage.OnAssetsLoaded += () => lastBundleBeforeLoaded = assets.HasAssetBundleCache("classic");
 
         Engine.RunFor(5f);
 
@@ -97,6 +101,7 @@ public class AzureStroageServiceTests
         Assert.IsFalse(assets.HasIconCache("onion.png"), "not on the server");
         Assert.IsTrue(assets.IsPostBake("BBQDRIZ"));
         Assert.IsTrue(weightsBeforeLoaded, "loaded waits for the weights");
+        Assert.IsTrue(lastBundleBeforeLoaded, "loaded waits for the last download");
         Assert.AreEqual(25, model.GetComponentServing("ONION").Serving.Quantity);
         Assert.AreEqual(ComponentType.ToppingPhysics, assets.LoadPizzaComponent("CHICKEN").SpawnType, "substitutions applied");
     }
