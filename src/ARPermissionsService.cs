@@ -94,6 +94,11 @@ public class ARPermissionsService : MonoBehaviour
         ARSubsystemManager.systemStateChanged += OnSystemStateChanged;
     }
 
+    void OnDestroy()
+    {
+        ARSubsystemManager.systemStateChanged -= OnSystemStateChanged;
+    }
+
 
     public bool IsKnownUnsupportedDevice {
         get {

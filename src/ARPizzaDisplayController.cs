@@ -333,8 +333,8 @@ public class ARPizzaDisplayController : MonoBehaviour
 
         // enable horizontal plane tracking
         horizontalPlaneManager.enabled = true;
-        // This subscribes again on every call without unsubscribing, so repeated calls add
-        // duplicate handlers.
+        // Removed before it is added, so repeated calls keep one handler.
+        horizontalPlaneManager.OnPlaneHasBeenDetected -= OnPlaneHasBeenDetected;
         horizontalPlaneManager.OnPlaneHasBeenDetected += OnPlaneHasBeenDetected;
 
         arPlaneManager.enabled = true;

@@ -7,6 +7,7 @@ using UnityEngine.XR.ARCore;
 class AppState
 {
     private const string AR_DETECTION_STATE_KEY = "AR_DETECTION_STATE_KEY";
+    private const string CAMERA_ASKED_KEY = "CAMERA_ASKED_KEY";
 
     /// <summary>
     /// Is the wholistic app compatibility detection complete?
@@ -63,7 +64,11 @@ class AppState
     /// <summary>
     /// Has the user been asked to authorise camera access for the app?
     /// </summary>
-    public bool HasAskedToAuthoriseCamera => ARCorePermissionManager.IsPermissionGranted("android.permission.CAMERA");
+    public bool HasAskedToAuthoriseCamera
+    {
+        get => PlayerPrefs.GetInt(CAMERA_ASKED_KEY, 0) == 1;
+        set => PlayerPrefs.SetInt(CAMERA_ASKED_KEY, value ? 1 : 0);
+    }
 
     /// <summary>
     /// Has the user authorised use of the camera for AR?

@@ -114,8 +114,8 @@ public class HorizontalPlaneManager : MonoBehaviour
             return;
         }
 
-        // Ignore vertical planes
-        if (args.plane.boundedPlane.Alignment == UnityEngine.Experimental.XR.PlaneAlignment.Vertical)
+        // Ignore planes that don't face up (vertical ones, ceilings)
+        if (args.plane.boundedPlane.Alignment != UnityEngine.Experimental.XR.PlaneAlignment.HorizontalUp)
         {
             args.plane.gameObject.SetActive(false);
             return;

@@ -80,6 +80,19 @@ public class ARPermissionsServiceTests
     }
 
     [Test]
+    public void AppState_AskedAndNotAuthorised_EndsDetection_ArUnsupported()
+    {
+        var state = System.Activator.CreateInstance(typeof(ARPermissionsService).Assembly.GetType("AppState"), true);
+        bool Read(string property) => (bool)state.GetType().GetProperty(property).GetValue(state);
+
+        TestSupport.Set(state, "HasAskedToAuthoriseCamera", false);
+        Assert.IsFalse(Read("IsARDetectionComplete"));
+        TestSupport.Set(state, "HasAskedToAuthoriseCamera", true);
+        Assert.IsTrue(Read("IsARDetectionComplete"));
+        Assert.IsFalse(Read("IsARSupported"));
+    }
+
+    [Test]
     public void CameraAllowed_AnswersTrue_ThenAtOnceWhenAskedAgain()
     {
         bool? first = null, second = null;

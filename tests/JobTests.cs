@@ -10,6 +10,7 @@ using PizzaChefPlayer;
 using PlayerScenes = PizzaChefPlayer.Scenes;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Experimental.XR;
 using UnityEngine.SceneManagement;
 using UnityEngine.XR.ARFoundation;
 using UnityStub;
@@ -284,6 +285,18 @@ public class JobTests
         Run("touch 540 960 Began", "touch 540 960 Ended", "wait 2");
         Assert.Less(Vector3.Distance(placed, PizzaInSession()), 0.01f);
         Assert.IsTrue(Shown("Pizza"));
+    }
+
+    [Test]
+    public void Ar_CeilingNearerThanTheTable_TableStaysTheShownSurface()
+    {
+        Start();
+        Run(ArPlaneInView);
+        ArDevice.AddPlane(new Vector3(0, 1.2f, 0.5f), 1f, PlaneAlignment.HorizontalDown);
+        Run("wait 2");
+        var planes = Object.FindObjectsOfType<ARPlane>(true);
+        Assert.IsTrue(planes.Single(p => p.boundedPlane.Alignment == PlaneAlignment.HorizontalUp).gameObject.activeSelf, "the table");
+        Assert.IsFalse(planes.Single(p => p.boundedPlane.Alignment == PlaneAlignment.HorizontalDown).gameObject.activeSelf, "the ceiling");
     }
 
     [Test]

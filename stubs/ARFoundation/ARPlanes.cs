@@ -59,15 +59,15 @@ namespace UnityEngine.XR.ARFoundation
             }
             while (m_Planes.Count < ArDevice.Surfaces.Count)
             {
-                var (position, size) = ArDevice.Surfaces[m_Planes.Count];
-                ARPlane plane = CreatePlane(position, size);
+                var (position, size, alignment) = ArDevice.Surfaces[m_Planes.Count];
+                ARPlane plane = CreatePlane(position, size, alignment);
                 m_Planes.Add(plane);
                 s_Trackables.Add(plane);
                 planeAdded?.Invoke(new ARPlaneAddedEventArgs(plane));
             }
         }
 
-        ARPlane CreatePlane(Vector3 position, float size)
+        ARPlane CreatePlane(Vector3 position, float size, PlaneAlignment alignment)
         {
             var id = new TrackableId(0x5AFE, ++s_NextId);
             var go = new GameObject("ARPlane " + id);
@@ -84,7 +84,7 @@ namespace UnityEngine.XR.ARFoundation
             // The plane is drawn, so it carries a renderer (whose visibility callers check).
             go.AddComponent<MeshRenderer>();
             ARPlane plane = go.AddComponent<ARPlane>();
-            plane.boundedPlane = new BoundedPlane { Id = id, Size = new Vector2(size, size), Alignment = PlaneAlignment.HorizontalUp };
+            plane.boundedPlane = new BoundedPlane { Id = id, Size = new Vector2(size, size), Alignment = alignment };
             return plane;
         }
     }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.Experimental.XR;
 using UnityEngine.XR.ARFoundation;
 
 namespace UnityStub
@@ -35,12 +36,13 @@ namespace UnityStub
 
         // Horizontal surfaces in session space; an ARPlaneManager turns them into ARPlanes while the
         // session tracks.
-        internal static readonly List<(Vector3 position, float size)> Surfaces = new List<(Vector3, float)>();
+        internal static readonly List<(Vector3 position, float size, PlaneAlignment alignment)> Surfaces = new List<(Vector3, float, PlaneAlignment)>();
 
-        // A horizontal surface of size x size metres centred at position (session space).
-        public static void AddPlane(Vector3 position, float size = 1f)
+        // A horizontal surface of size x size metres centred at position (session space), facing up
+        // (a table, the floor) or down (a ceiling).
+        public static void AddPlane(Vector3 position, float size = 1f, PlaneAlignment alignment = PlaneAlignment.HorizontalUp)
         {
-            Surfaces.Add((position, size));
+            Surfaces.Add((position, size, alignment));
         }
 
         [ModuleInitializer]

@@ -15,6 +15,7 @@ namespace UnityEngine.Experimental.XR
     {
         None,
         HorizontalUp,
+        HorizontalDown,
         Vertical
     }
 
