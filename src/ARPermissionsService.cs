@@ -61,15 +61,12 @@ public class ARPermissionsService : MonoBehaviour
     }
 
     /// <summary>
-    /// Reads the same granted check as UserHasAuthorisedCamera, so both always return the same
-    /// value.
+    /// Stored in PlayerPrefs once the camera is asked for, so a refusal is known in later sessions.
     /// </summary>
     public bool HasAskedToAuthoriseCamera
     {
-        get
-        {
-            return  ARCorePermissionManager.IsPermissionGranted("android.permission.CAMERA");
-        }
+        get { return PlayerPrefs.GetInt("HasAskedToAuthoriseCamera", 0) == 1; }
+        private set { PlayerPrefs.SetInt("HasAskedToAuthoriseCamera", value ? 1 : 0); }
     }
     
     public bool UserHasAuthorisedCamera
@@ -125,6 +122,7 @@ public class ARPermissionsService : MonoBehaviour
         }
         
         Debug.Log("Asking For Camera Permissions in native code...");
+        HasAskedToAuthoriseCamera = true;
         // A refusal raises the denied event before the caller's callback runs.
         System.Action<bool> onResponseWrapper = x =>
         {

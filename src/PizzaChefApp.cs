@@ -390,7 +390,11 @@ public class PizzaChefApp : MonoBehaviour, IAsyncDataProvider<PizzaModel>
                             arToggleSwitchView.ARModeSwitchButton.SwitchState = false;
                         },
                         null,
-                        () => AskForCameraPermissions(),
+                        () =>
+                        {
+                            dialogView.Dismiss();
+                            AskForCameraPermissions();
+                        },
                         () =>
                         {
                             dialogView.Dismiss();

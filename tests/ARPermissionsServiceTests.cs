@@ -13,6 +13,7 @@ public class ARPermissionsServiceTests
     public void SetUp()
     {
         Engine.Reset();
+        Engine.PersistentDataPath = TestSupport.TempFolder();
         UnityThread.initUnityThread();
         service = new GameObject("ProjectContext").AddComponent<ARPermissionsService>();
         tracking = unsupported = denied = 0;
@@ -66,30 +67,20 @@ public class ARPermissionsServiceTests
     }
 
     [Test]
-    public void CameraDenied_RaisesDeniedBeforeAnsweringFalse()
+    public void CameraDenied_RaisesDeniedBeforeAnsweringFalse_DetectionEndsUnsupported()
     {
         ArDevice.CameraPermission = CameraAnswer.Deny;
         string order = "";
         service.OnUserHasDeniedPermission += () => order += "denied ";
+        Assert.IsFalse(service.IsARDetectionComplete);
 
         service.AskForCameraPermissions(allowed => order += "answer:" + allowed);
         Assert.AreEqual("", order, "the user answers later");
         Engine.RunFor(0.2f);
 
         Assert.AreEqual("denied answer:False", order);
-    }
-
-    [Test]
-    public void AppState_AskedAndNotAuthorised_EndsDetection_ArUnsupported()
-    {
-        var state = System.Activator.CreateInstance(typeof(ARPermissionsService).Assembly.GetType("AppState"), true);
-        bool Read(string property) => (bool)state.GetType().GetProperty(property).GetValue(state);
-
-        TestSupport.Set(state, "HasAskedToAuthoriseCamera", false);
-        Assert.IsFalse(Read("IsARDetectionComplete"));
-        TestSupport.Set(state, "HasAskedToAuthoriseCamera", true);
-        Assert.IsTrue(Read("IsARDetectionComplete"));
-        Assert.IsFalse(Read("IsARSupported"));
+        Assert.IsTrue(service.IsARDetectionComplete);
+        Assert.IsFalse(service.IsARSupported);
     }
 
     [Test]

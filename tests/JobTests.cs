@@ -241,10 +241,13 @@ public class JobTests
     }
 
     [Test]
-    public void Ar_DeniedBefore_AskedAgain_AllowedThenTracks()
+    public void Ar_DeniedBefore_SettingsDialogAsksAgain_AllowedThenTracks()
     {
         Start();
-        Run("camera deny", "tap arModeSwitch", "wait 1", "tap okButton", "camera allow", "tap arModeSwitch", "wait 2");
+        Run("camera deny", "tap arModeSwitch", "wait 1", "tap okButton", "camera allow", "tap arModeSwitch", "wait 1");
+        Assert.AreEqual("Want to turn AR on?", Text("DialogView/titleText"));
+        Run("tap buttonCancel", "wait 2");
+        Assert.IsFalse(Shown("DialogView"));
         Assert.IsTrue(ArSwitch());
         Assert.AreEqual("Move your phone slowly to find a flat surface.", Text("Tutorial/instructionText"));
     }
