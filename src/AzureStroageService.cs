@@ -54,7 +54,7 @@ public class AzureStroageService : MonoBehaviour
     /// both blob listings have arrived. Example: 10 assets and 10 icons listed with 5 popped in
     /// total gives 5/20 = 0.25.
     /// </summary>
-    public float Progress => Mathf.Clamp01((float) ItemsLoaded / (float) TotalItems);
+    public float Progress => Mathf.Clamp01((float) ItemsLoaded / TotalItems);
     public int TotalItems => TotalAssets + TotalIcons;
     public int TotalAssets => remoteModifiedAssetTimes == null ? 0 : remoteModifiedAssetTimes.Count;
     public int TotalIcons => remoteModifiedIconTimes == null ? 0 : remoteModifiedIconTimes.Count;
@@ -112,7 +112,7 @@ public class AzureStroageService : MonoBehaviour
         dialogView.ConfigureAndShowDialog("Could not download",
             "Please check your internet connection and try again.", 
             "Retry", string.Empty, "Cancel",
-            () => UnityEngine.SceneManagement.SceneManager.LoadScene(0),
+            () => UnityEngine.SceneManagement.SceneManager.LoadScene(Scenes.BootstrapId),
             onB: null,
             onC: () => app.OnError(exception.Message),
             onCoverBackground: null,
@@ -250,23 +250,23 @@ public class AzureStroageService : MonoBehaviour
     /// </summary>
     private bool IsPostbakeIconName(string name)
     {
-        if (!name.EndsWith(".postbake"))
-            name += ".postbake";
+        if (!name.EndsWith(AssetService.POST_BAKE_EXTENSION))
+            name += AssetService.POST_BAKE_EXTENSION;
 
         return remoteModifiedIconTimes.ContainsKey(name);
     }
 
     private bool HasRemoteIcon(string name)
     {
-        return remoteModifiedIconTimes.ContainsKey(name) || remoteModifiedIconTimes.ContainsKey(name + ".postbake");
+        return remoteModifiedIconTimes.ContainsKey(name) || remoteModifiedIconTimes.ContainsKey(name + AssetService.POST_BAKE_EXTENSION);
     }
 
     private string GetRemoteIconName(string name)
     {
         if(remoteModifiedIconTimes.ContainsKey(name))
             return name;
-        else if(remoteModifiedIconTimes.ContainsKey(name + ".postbake"))
-            return name + ".postbake";
+        else if(remoteModifiedIconTimes.ContainsKey(name + AssetService.POST_BAKE_EXTENSION))
+            return name + AssetService.POST_BAKE_EXTENSION;
         else
         {
             Debug.LogError("Unable to verify icon name: " + name);
@@ -286,14 +286,14 @@ public class AzureStroageService : MonoBehaviour
 
         OnAssetLoadProgress.SafeInvoke(Progress);
 
-        string iconName = iconsToLoad.Pop().ToLower() + ".png";
+        string iconName = iconsToLoad.Pop().ToLower() + AssetService.ICON_EXTENSION;
 
         bool isPostBake = IsPostbakeIconName(iconName);
 
         bool hasCachedIcon = assetService.HasIconCache(iconName);
         bool hasRemoteIcon = HasRemoteIcon(iconName);
         // When the icon is postbake, the remote listing keys it with the ".postbake" suffix.
-        string remoteModifiedKey = isPostBake ? iconName + ".postbake" : iconName;
+        string remoteModifiedKey = isPostBake ? iconName + AssetService.POST_BAKE_EXTENSION : iconName;
 
         Log("Downloading Next Icon");
         Log("Check icon - " + iconName);

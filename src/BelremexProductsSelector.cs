@@ -31,7 +31,7 @@ public class BelremexProductsSelector : MonoBehaviour
         this.OnSubmit.SafeInvoke(this.products[dropdown.options[dropdown.value]]);
         transform.root.gameObject.SetActive(false);
         // The selector hides its root before the scene loads, so it cannot be clicked twice.
-        SceneManager.LoadScene("01_PizzaChef");
+        SceneManager.LoadScene(Scenes.PizzaChef);
     }
 
     public event Action<PizzaChefDetails> OnSubmit;

@@ -60,7 +60,7 @@ public sealed class EditorNativeBridge : NativeBridge
         Provide(new CurrentOrderData(JsonConvert.DeserializeObject<PizzaChefDetails>(currentOrderData.text)));
         Provide(new DefaultOrderData(JsonConvert.DeserializeObject<ProductDetails>(defaultOrderData.text)));
 
-        SceneManager.LoadScene("00_Bootstrap");
+        SceneManager.LoadScene(Scenes.Bootstrap);
     }
 
     private void SendNativeMessage(string message)

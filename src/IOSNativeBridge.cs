@@ -45,6 +45,6 @@ public class IOSNativeBridge : NativeBridge
         // Builds a new data provider and registers the handler again, so the next session starts
         // fresh.
         Init();
-        UnityEngine.SceneManagement.SceneManager.LoadScene("00_Bootstrap");
+        UnityEngine.SceneManagement.SceneManager.LoadScene(Scenes.Bootstrap);
     }
 }

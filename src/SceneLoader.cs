@@ -9,11 +9,11 @@ public class SceneLoader : UnityEngine.MonoBehaviour
     void Start()
     {
         // Start PizzaChef by Default
-        SceneManager.LoadScene("01_PizzaChef");
+        SceneManager.LoadScene(Scenes.PizzaChef);
     }
 
     void StartIOS(PizzaChefDetails data)
     {
-        SceneManager.LoadScene("01_PizzaChef");
+        SceneManager.LoadScene(Scenes.PizzaChef);
     }
 }

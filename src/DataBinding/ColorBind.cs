@@ -57,7 +57,7 @@ namespace DataBinding
         void OnDisable()
         {
             // Zero velocity makes the next ease start from rest.
-            velocity = new Color(0f, 0f, 0f, 0f);
+            velocity = Color.clear;
         }
 
         void Update()
