@@ -215,10 +215,10 @@ public class ARPizzaDisplayController : MonoBehaviour
         else if(movingPizza)
         {
             // Tracked plane bounds are tried first, then the infinite extension of the planes.
-            found = arSessionOrigin.Raycast((Vector3)touch.position, hits, TrackableType.PlaneWithinBounds);
+            found = arSessionOrigin.Raycast(touch.position, hits, TrackableType.PlaneWithinBounds);
             if(!found)
             {
-                found = arSessionOrigin.Raycast((Vector3)touch.position, hits, TrackableType.PlaneWithinInfinity);
+                found = arSessionOrigin.Raycast(touch.position, hits, TrackableType.PlaneWithinInfinity);
             }
 
             if(found)
@@ -253,11 +253,11 @@ public class ARPizzaDisplayController : MonoBehaviour
 
         if (found)
         {
-            Vector3 position2 = position - arSessionOrigin.camera.transform.position;
+            Vector3 offsetFromCamera = position - arSessionOrigin.camera.transform.position;
 
             // A point that is too far away, or not far enough below the camera, is ignored and the
             // pizza stays where it was.
-            if (position2.sqrMagnitude < PIZZA_SPAWN_RADIUS_MAX_SQ && position2.y < -PIZZA_SPAWN_MIN_HEIGHT)
+            if (offsetFromCamera.sqrMagnitude < PIZZA_SPAWN_RADIUS_MAX_SQ && offsetFromCamera.y < -PIZZA_SPAWN_MIN_HEIGHT)
             {
                 // Pin content at the position identified in the raycast, while the camera has changed inbetween
 				arSessionOrigin.MakeContentAppearAt(pizzaView.transform, position, Quaternion.identity);

@@ -148,8 +148,8 @@ public class ColorPanel : MonoBehaviour, IPointerClickHandler
     {
         // Clears the handler before invoking it, so an action that registers a new handler keeps
         // it for the next click.
-        var m_Action = clickAction;
+        var action = clickAction;
         clickAction = null;
-        m_Action.SafeInvoke();
+        action.SafeInvoke();
     }
 }

@@ -29,7 +29,7 @@ public sealed class IngredientSectionHeader : View
 
     private void NameSection()
     {
-        sectionText.SetText(sectionNames[carousel.GetMagicIndexForCentreItem(transform.position.x)]);
+        sectionText.SetText(sectionNames[carousel.GetSectionIndexForCentreItem(transform.position.x)]);
     }
 
     public void Hide(bool instant = false)

@@ -139,9 +139,9 @@ public class IngredientSpawner : MonoBehaviour
                     Vector2 position = Vector2.zero;
                     chosenPoints.Add(position);
 
-                    Vector3 localPosition = pos.transform.TransformPoint(new Vector3(position.x, height, position.y));
+                    Vector3 worldPosition = pos.transform.TransformPoint(new Vector3(position.x, height, position.y));
 
-                    itemsSpawnedByInstruction.Add(GameObject.Instantiate(instruction.prefab, localPosition, Quaternion.Euler(euler)));
+                    itemsSpawnedByInstruction.Add(GameObject.Instantiate(instruction.prefab, worldPosition, Quaternion.Euler(euler)));
 
                     placementIndex++;
 

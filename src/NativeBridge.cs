@@ -190,8 +190,8 @@ public abstract class NativeBridge : INativeBridge, IProvider<CurrentOrderData>,
     /// of this file turns them on.
     /// </summary>
     [System.Diagnostics.Conditional("DEBUG_NATIVE_BRIDGE")]
-    private void Log(string v)
+    private void Log(string message)
     {
-        Debug.Log(v);
+        Debug.Log(message);
     }
 }

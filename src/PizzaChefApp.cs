@@ -469,8 +469,8 @@ public class PizzaChefApp : MonoBehaviour, IAsyncDataProvider<PizzaModel>
     /// Calls are compiled out unless DEBUG_PIZZA_CHEF is defined.
     /// </summary>
     [System.Diagnostics.Conditional("DEBUG_PIZZA_CHEF")]
-    private void Log(string v)
+    private void Log(string message)
     {
-        Debug.Log(v);
+        Debug.Log(message);
     }    
 }

@@ -609,9 +609,9 @@ public class PizzaModel : DataBinding.IBindable
     }
 
     [System.Diagnostics.Conditional("DEBUG_PIZZA_MODEL")]
-    private void Log(string v)
+    private void Log(string message)
     {
-        UnityEngine.Debug.Log("Pizza Model: " + v);
+        UnityEngine.Debug.Log("Pizza Model: " + message);
     }
 
     [Flags]

@@ -486,10 +486,10 @@ public class PizzaView : MonoBehaviour
 
             if (component.SpawnType != ComponentType.ToppingSauce)
             {
-                var cTc = new ToppingComponent() { pizzaComponent = component, topping = topping.current };
-                var tTc = new ToppingComponent() { pizzaComponent = component, topping = topping.target };
+                var currentToppingComponent = new ToppingComponent() { pizzaComponent = component, topping = topping.current };
+                var targetToppingComponent = new ToppingComponent() { pizzaComponent = component, topping = topping.target };
 
-                removeCount = cTc.SpawnCount - tTc.SpawnCount;
+                removeCount = currentToppingComponent.SpawnCount - targetToppingComponent.SpawnCount;
             }
 
             // remove number
@@ -616,7 +616,7 @@ public class PizzaView : MonoBehaviour
                     Vector3 rot = prefab.transform.rotation.eulerAngles;
                     // Keeps the prefab's own tilt on x and z and only randomizes the spin around
                     // y.
-                    Vector3 name_rotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
+                    Vector3 spawnRotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
 
                     // Find spawn point
                     Vector2 pos = DistributionUtils.FindPosition(distroType, 100, pizzaRadius * (1 - spawnClearance), points, i + currentToppingComponent.SpawnCount, targetToppingComponent.SpawnCount, angleOffset);
@@ -627,7 +627,7 @@ public class PizzaView : MonoBehaviour
 
                     // Create in-world placement
                     Vector3 itemWorldPos = transform.TransformPoint(new Vector3(pos.x, fixedIngedientHeight, pos.y));
-                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(name_rotation), transform);
+                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(spawnRotation), transform);
                     // Uniform random scale between MinScale and MaxScale.
                     go.transform.localScale = Vector3.one * UnityEngine.Random.Range(component.MinScale, component.MaxScale);
                     allObjects.Add(new ToppingReference() { gameObject = go, component = component });
@@ -680,7 +680,7 @@ public class PizzaView : MonoBehaviour
                     }
 
                     Vector3 rot = prefab.transform.rotation.eulerAngles;
-                    Vector3 name_rotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
+                    Vector3 spawnRotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
 
                     // Find spawn point
                     Vector2 pos = DistributionUtils.FindPosition(distroType, 100, pizzaRadius * (1 - spawnClearance), points, i + currentToppingComponent.SpawnCount, targetToppingComponent.SpawnCount, angleOffset);
@@ -689,7 +689,7 @@ public class PizzaView : MonoBehaviour
 
                     // Create in-world placement
                     Vector3 itemWorldPos = transform.TransformPoint(new Vector3(pos.x, height, pos.y));
-                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(name_rotation), transform);
+                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(spawnRotation), transform);
                     go.transform.localScale = Vector3.one * UnityEngine.Random.Range(component.MinScale, component.MaxScale);
                     allObjects.Add(new ToppingReference() { gameObject = go, component = component });
                 }
@@ -755,7 +755,7 @@ public class PizzaView : MonoBehaviour
                     }
 
                     Vector3 rot = prefab.transform.rotation.eulerAngles;
-                    Vector3 name_rotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
+                    Vector3 spawnRotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
 
                     // Find spawn point
                     Vector2 pos = DistributionUtils.FindPosition(distroType, 100, pizzaRadius * (1 - spawnClearance), points, i + currentToppingComponent.SpawnCount, targetToppingComponent.SpawnCount, angleOffset);
@@ -774,7 +774,7 @@ public class PizzaView : MonoBehaviour
                     }
 
                     Vector3 itemWorldPos = transform.TransformPoint(new Vector3(pos.x, placementHeight, pos.y));
-                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(name_rotation), transform);
+                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(spawnRotation), transform);
                     go.transform.localScale = Vector3.one * UnityEngine.Random.Range(component.MinScale, component.MaxScale);
                     allObjects.Add(new ToppingReference() { gameObject = go, component = component });
 
@@ -872,7 +872,7 @@ public class PizzaView : MonoBehaviour
                     }
 
                     Vector3 rot = prefab.transform.rotation.eulerAngles;
-                    Vector3 name_rotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
+                    Vector3 spawnRotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
 
                     // Find spawn point
                     Vector2 pos = DistributionUtils.FindPosition(distroType, 100, pizzaRadius * (1 - spawnClearance), points, i + currentToppingComponent.SpawnCount, targetToppingComponent.SpawnCount, angleOffset);
@@ -888,7 +888,7 @@ public class PizzaView : MonoBehaviour
                     }
 
                     Vector3 itemWorldPos = transform.TransformPoint(new Vector3(pos.x, placementHeight, pos.y));
-                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(name_rotation), transform);
+                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(spawnRotation), transform);
                     go.transform.localScale = Vector3.one * UnityEngine.Random.Range(component.MinScale, component.MaxScale);
                     allObjects.Add(new ToppingReference() { gameObject = go, component = component });
 
@@ -930,7 +930,7 @@ public class PizzaView : MonoBehaviour
 
 
         // look for cheese
-        var cheeseObject = endState.toppings.Where(t => t.ComponentCode.ToLower() == "cheese");
+        var cheeseToppings = endState.toppings.Where(t => t.ComponentCode.ToLower() == "cheese");
 
 
 
@@ -941,7 +941,7 @@ public class PizzaView : MonoBehaviour
         bool changeBase = currentState.crust != endState.crust;
         bool changeSauce = currentState.sauce != endState.sauce;
         // True when the target has no topping named "cheese" in any case. CHVEGAN does not count.
-        bool changeCheese = !cheeseObject.Any();
+        bool changeCheese = !cheeseToppings.Any();
 
         // Animate old Objects away that are being removed
         for (int i = allObjects.Count - 1; i >= 0; i--)
@@ -1143,7 +1143,7 @@ public class PizzaView : MonoBehaviour
                     }
 
                     Vector3 rot = prefab.transform.rotation.eulerAngles;
-                    Vector3 name_rotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
+                    Vector3 spawnRotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
 
                     // Find spawn point
                     Vector2 pos = DistributionUtils.FindPosition(distroType, 100, pizzaRadius * (1 - fixedTopping.pizzaComponent.SpawnClearance), points, i, spawnCount, angleOffset);
@@ -1152,7 +1152,7 @@ public class PizzaView : MonoBehaviour
 
                     // Create in-world placement
                     Vector3 itemWorldPos = transform.TransformPoint(new Vector3(pos.x, fixedIngedientHeight, pos.y));
-                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(name_rotation), transform);
+                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(spawnRotation), transform);
                     go.transform.localScale = Vector3.one * UnityEngine.Random.Range(fixedTopping.pizzaComponent.MinScale, fixedTopping.pizzaComponent.MaxScale);
                     allObjects.Add(new ToppingReference() { gameObject = go, component = fixedTopping.pizzaComponent });
 
@@ -1203,7 +1203,7 @@ public class PizzaView : MonoBehaviour
                     }
 
                     Vector3 rot = prefab.transform.rotation.eulerAngles;
-                    Vector3 name_rotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
+                    Vector3 spawnRotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
 
                     // Find spawn point
                     Vector2 pos = DistributionUtils.FindPosition(distroType, 100, pizzaRadius * (1 - physicsTopping.pizzaComponent.SpawnClearance), points, i, spawnCount, angleOffset);
@@ -1212,7 +1212,7 @@ public class PizzaView : MonoBehaviour
 
                     // Create in-world placement
                     Vector3 itemWorldPos = transform.TransformPoint(new Vector3(pos.x, height, pos.y));
-                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(name_rotation), transform);
+                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(spawnRotation), transform);
                     go.transform.localScale = Vector3.one * UnityEngine.Random.Range(physicsTopping.pizzaComponent.MinScale, physicsTopping.pizzaComponent.MaxScale);
                     allObjects.Add(new ToppingReference() { gameObject = go, component = physicsTopping.pizzaComponent });
 
@@ -1271,7 +1271,7 @@ public class PizzaView : MonoBehaviour
                     }
 
                     Vector3 rot = prefab.transform.rotation.eulerAngles;
-                    Vector3 name_rotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
+                    Vector3 spawnRotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
 
                     // Find spawn point
                     Vector2 pos = DistributionUtils.FindPosition(distroType, 100, pizzaRadius * (1 - fixedBucketTopping.pizzaComponent.SpawnClearance), points, i, spawnCount, angleOffset);
@@ -1287,7 +1287,7 @@ public class PizzaView : MonoBehaviour
                     }
 
                     Vector3 itemWorldPos = transform.TransformPoint(new Vector3(pos.x, placementHeight, pos.y));
-                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(name_rotation), transform);
+                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(spawnRotation), transform);
                     go.transform.localScale = Vector3.one * UnityEngine.Random.Range(fixedBucketTopping.pizzaComponent.MinScale, fixedBucketTopping.pizzaComponent.MaxScale);
                     allObjects.Add(new ToppingReference() { gameObject = go, component = fixedBucketTopping.pizzaComponent });
 
@@ -1357,7 +1357,7 @@ public class PizzaView : MonoBehaviour
                     }
 
                     Vector3 rot = prefab.transform.rotation.eulerAngles;
-                    Vector3 name_rotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
+                    Vector3 spawnRotation = new Vector3(rot.x, UnityEngine.Random.Range(0f, 360f), rot.z);
 
                     // Find spawn point
                     float spawnClearance = toppingComponent.SpawnClearance;
@@ -1374,7 +1374,7 @@ public class PizzaView : MonoBehaviour
                     }
 
                     Vector3 itemWorldPos = transform.TransformPoint(new Vector3(pos.x, placementHeight, pos.y));
-                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(name_rotation), transform);
+                    GameObject go = GameObject.Instantiate(prefab, itemWorldPos, Quaternion.Euler(spawnRotation), transform);
                     go.transform.localScale = Vector3.one * UnityEngine.Random.Range(toppingComponent.MinScale, toppingComponent.MaxScale);
                     allObjects.Add(new ToppingReference() { gameObject = go, component = toppingComponent });
 

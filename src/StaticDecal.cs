@@ -234,9 +234,9 @@ public class StaticDecal : MonoBehaviour
 
                 // The face normal is the average of the three vertex normals, so this needs a mesh
                 // that has normals.
-                Vector3 vert = Vector3.Normalize( normals[i1] + normals[i2] + normals[i3] );
+                Vector3 faceNormal = Vector3.Normalize( normals[i1] + normals[i2] + normals[i3] );
 
-                float slopeAngle = Vector3.Dot( forward, meshTransform.TransformDirection( vert ) );
+                float slopeAngle = Vector3.Dot( forward, meshTransform.TransformDirection( faceNormal ) );
 
                 // The dot product with forward runs from -1 to 1; slopeBias maps 0..1 onto that
                 // range, so 0.5 keeps faces with a dot below 0.
@@ -364,7 +364,7 @@ public class StaticDecal : MonoBehaviour
                 // The buffers are swapped so the next plane clips the output of this one.
                 vertexSourceBuffer = vertexClipBuffer;
 
-                vertexClipBuffer = new List<VertexData>(); ;
+                vertexClipBuffer = new List<VertexData>();
 
 
                 triangleSourceBuffer = triangleClipBuffer;

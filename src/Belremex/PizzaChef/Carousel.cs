@@ -231,7 +231,7 @@ namespace Belremex.PizzaChef
                 postBakeSauceItems.Add(postBakeSauceItem);
             }
 
-            // allItems order must match the section order used by GetMagicIndexForCentreItem and
+            // allItems order must match the section order used by GetSectionIndexForCentreItem and
             // the showcase indices below.
             allItems.AddRange(crustItems);
             allItems.AddRange(sauceItems);
@@ -447,21 +447,21 @@ namespace Belremex.PizzaChef
         /// Returns the section of the item nearest centreX in world x: 0 crust, 1 sauce, 2 topping,
         /// 3 post-bake. It returns 0 when there are no items.
         /// </summary>
-        public int GetMagicIndexForCentreItem(float centreX)
+        public int GetSectionIndexForCentreItem(float centreX)
         {
             if (this.allItems.Count == 0)
                 return 0;
 
             CarouselItem minItem = null;
             float minDist = float.PositiveInfinity;
-            float fSelectedDist = 0f;
+            float itemDist = 0f;
             foreach (CarouselItem item in this.allItems)
             {
-                fSelectedDist = Mathf.Abs(centreX - item.transform.position.x);
-                if (fSelectedDist < minDist)
+                itemDist = Mathf.Abs(centreX - item.transform.position.x);
+                if (itemDist < minDist)
                 {
                     minItem = item;
-                    minDist = fSelectedDist;
+                    minDist = itemDist;
                 }
             }
 
