@@ -338,7 +338,7 @@ public class AssetService : MonoBehaviour, IPizzaComponentService
 
                     component.ComponentCode = componentCode;
                     this.componentCache.Add(componentCode, component);
-                    promise.Resolve(this.InitComponentWeights(r.asset as PizzaComponent));
+                    promise.Resolve(this.InitComponentWeights(component));
                 });
             });
         }

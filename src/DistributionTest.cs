@@ -25,7 +25,7 @@ public class DistributionTest : MonoBehaviour
 
         for (int i = 0; i < pointCount; i++)
         {
-            Vector2 newPos = default(Vector2);
+            Vector2 newPos = Vector2.zero;
             points.Add(newPos);
 
             GameObject.Instantiate(prefab, newPos, Quaternion.identity);

@@ -61,14 +61,11 @@ public class Sauce : MonoBehaviour
 
             // Point thickness is a random value from 7 to 8 mm, so sauce thickness varies a little
             // along the tube.
-            float value = Random.Range(minThick, maxThick);
-
-            point.size = value;
+            point.size = Random.Range(minThick, maxThick);
 
             // The ray starts 1 m above the point with up to 5 mm of sideways jitter. It is cast 2
             // m down, so surfaces down to about 1 m under the point are found.
-            Vector3 position = point.position + new Vector3(Random.Range(-positionMod, positionMod), 1f, Random.Range(-positionMod, positionMod));
-            Vector3 spawnPosition = position;
+            Vector3 spawnPosition = point.position + new Vector3(Random.Range(-positionMod, positionMod), 1f, Random.Range(-positionMod, positionMod));
 
             RaycastHit hit = new RaycastHit();
             if (Physics.Raycast(spawnPosition, Vector3.down, out hit, 2, layerMask))

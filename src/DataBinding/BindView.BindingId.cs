@@ -4,7 +4,7 @@ using UnityEngine;
 namespace DataBinding
 {
     /// <summary>
-    /// Filled in the inspector; only Name is read by the views shown.
+    /// Filled in the inspector; only Name is read by the bind views.
     /// </summary>
     [Serializable]
     public class BindingId

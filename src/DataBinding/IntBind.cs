@@ -3,7 +3,7 @@ using UnityEngine;
 namespace DataBinding
 {
     /// <summary>
-    /// Eases an int the same way, sending truncated values while in motion.
+    /// Eases an int, sending truncated values while in motion.
     /// </summary>
     public sealed class IntBind : BindView<int>
     {
